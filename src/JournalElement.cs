@@ -1,0 +1,52 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class JournalElement : MonoBehaviour
+{
+    #region Variables
+    public Button btn;
+    public bool isOpen;
+    public GameObject dropDownPanel;
+    [HideInInspector]
+    public RectTransform rectTr;
+    public int step;
+    public Image fillingImage;
+    public bool isExpandable;
+    public float begin;
+    public float end;
+    #endregion
+
+    #region UnityMethods
+    void Start()
+    {
+        btn = GetComponent<Button>();
+        rectTr = GetComponent<RectTransform>();
+        btn.onClick.AddListener(OnClickBtn);
+    }
+    #endregion
+
+    #region Methods
+    public void OnClickBtn()
+    {
+        if (isExpandable)
+            StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(this, begin, end, step));
+    }
+
+    public void SetExpanded(bool isExpanded)
+    {
+        if (isExpanded)
+            begin = 60f;
+        else
+            begin = 40f;
+    }
+
+    public void CloseHard()
+    {
+        SetExpanded(false);
+        rectTr.sizeDelta = new Vector2(rectTr.sizeDelta.x, begin);
+        isOpen = false;
+        if (dropDownPanel != null)
+            dropDownPanel.SetActive(false);
+    }
+    #endregion
+}

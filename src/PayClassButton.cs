@@ -1,0 +1,19 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class PayClassButton : MonoBehaviour {
+
+    public Button btn;
+    // Use this for initialization
+    void Start()
+    {
+        btn = GetComponent<Button>();
+
+        btn.onClick.AddListener(OnClickBtn);
+    }
+
+    private void OnClickBtn()
+    {
+        TransactionManager.Instance.OnClickPayClassButton();
+    }
+}

@@ -1,0 +1,20 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class TransponderNumberButton : MonoBehaviour {
+
+    public Button btn;
+
+    // Use this for initialization
+    void Start()
+    {
+        btn = GetComponent<Button>();
+
+        btn.onClick.AddListener(OnClickBtn);
+    }
+    
+    private void OnClickBtn()
+    {
+        TransactionManager.Instance.OnClickTransponderNumberButton();
+    }
+}
