@@ -1,6 +1,5 @@
 using UnityEngine;
 using CymaticLabs.Unity3D.Amqp;
-using NLog;
 
 // ----------------------------------------------
 #region サーバからのレスポンスデータを格納するための構造体
