@@ -5,11 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using System.Threading;
-using System.Xml.Linq;
-using RabbitMQ.Client;
-using RabbitMQ.Client.Events;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -23,9 +19,7 @@ using Xunit;
 public class Plaza : IDisposable
 {
     public static readonly string Root = FindRoot();
-    readonly XElement config = XElement.Load(Path.Combine(Root, "Config", "MicroserviceExchangeConfig.xml"));
-    IConnection connection;
-    IModel channel;
+    Backend backend;
     public readonly ConcurrentQueue<(string Service, IDictionary<string, object> Headers, string Body)> Sent = new();
     public readonly GameObject SceneRoot;
 
@@ -47,33 +41,16 @@ public class Plaza : IDisposable
         return dir;
     }
 
-    /// <summary>Declares every exchange of the config and listens on the request exchanges.</summary>
+    /// <summary>Starts the back-end stand-in: it declares the exchanges and keeps what the client sends.</summary>
     public void Connect()
     {
-        connection = new ConnectionFactory().CreateConnection();
-        channel = connection.CreateModel();
-        foreach (var service in config.Elements())
-        {
-            channel.ExchangeDeclare((string)service.Element("ResponceExchangeName"), "topic");
-            var request = (string)service.Element("RequestExchangeName");
-            if (request == null) continue;
-            channel.ExchangeDeclare(request, "topic");
-            var queue = channel.QueueDeclare().QueueName;
-            channel.QueueBind(queue, request, "#");
-            var consumer = new EventingBasicConsumer(channel);
-            consumer.Received += (s, e) => Sent.Enqueue((service.Name.LocalName, e.BasicProperties.Headers, Encoding.UTF8.GetString(e.Body.ToArray())));
-            channel.BasicConsume(queue, true, consumer);
-        }
+        backend = new Backend(Root);
+        backend.Received += (service, headers, body) => Sent.Enqueue((service, headers, body));
     }
 
     /// <summary>Publishes as a back-end service: string headers arrive as UTF-8 bytes.</summary>
-    public void Publish(string service, object headers, string body = "", string routingKey = null)
-    {
-        var node = config.Element(service);
-        var props = channel.CreateBasicProperties();
-        props.Headers = headers.GetType().GetProperties().ToDictionary(p => p.Name, p => p.GetValue(headers));
-        channel.BasicPublish((string)node.Element("ResponceExchangeName"), routingKey ?? (string)node.Element("ResponceExchangeRoutingKey"), props, Encoding.UTF8.GetBytes(body));
-    }
+    public void Publish(string service, object headers, string body = "", string routingKey = null) =>
+        backend.Publish(service, headers.GetType().GetProperties().ToDictionary(p => p.Name, p => p.GetValue(headers)), body, routingKey);
 
     /// <summary>The headers of the next message the client sends with this opcode.</summary>
     public IDictionary<string, object> Next(string opcode)
@@ -103,7 +80,7 @@ public class Plaza : IDisposable
         return Path.Combine(dir, "src");
     }
 
-    public static string Text(object header) => header is byte[] b ? Encoding.UTF8.GetString(b) : header?.ToString();
+    public static string Text(object header) => Backend.Text(header);
 
     public static void Until(Func<bool> done, double seconds = 10)
     {
@@ -150,6 +127,6 @@ public class Plaza : IDisposable
     {
         Host.Shutdown();
         Application.dataPath = null;
-        connection.Dispose();
+        backend.Dispose();
     }
 }
