@@ -2,6 +2,7 @@ using CymaticLabs.Unity3D.Amqp;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -39,33 +40,70 @@ public class Logger : MonoBehaviour
 
 	public static void LogInfo(string text)
 	{
+		Log("INFO", DateTime.Now.ToString(new CultureInfo("ru-RU")), "Application", "Logger", text);
 	}
 	public static void LogError(string text)
 	{
+		Log("ERROR", DateTime.Now.ToString(new CultureInfo("ru-RU")), "Application", "Logger", text);
 	}
 
 	public static void Log(string status, string timestamp, string type, string origin, string text)
 	{
+		if (!isStarted)
+			init();
+
+		Log4File(status, timestamp, type, origin, text, GetFileName(CurrentFileName));
+		if (CompareStatus(status, MinStatusToAMQPLog))
+			Log4AMQP(status, timestamp, type, origin, text, NodeExchange, NodeRoutingKey, CurrentFileName);
 	}
 
 	public static void Log(string status, string timestamp, string type, string origin, AmqpExchangeReceivedMessage msg)
 	{
+		if (!isStarted)
+			init();
+
+		Log4File(status, timestamp, type, origin, msg, GetFileName(CurrentFileName));
+		if (CompareStatus(status, MinStatusToAMQPLog))
+			Log4AMQP(status, timestamp, type, origin, msg, NodeExchange, NodeRoutingKey, CurrentFileName);
 	}
 
 	static void Log4File(string status, string timestamp, string type, string topic, string text, string logPath)
 	{
+		File.AppendAllText(logPath, timestamp + " " + status + " " + type + " " + topic + " " + text + Environment.NewLine);
 	}
 
 	static void Log4File(string status, string timestamp, string type, string topic, AmqpExchangeReceivedMessage msg, string logPath)
 	{
+		Log4File(status, timestamp, type, topic, MsgText(status, msg), logPath);
 	}
 
+	/// <summary>
+	/// Sends the message to the log exchange; a message that can't be sent is written to logPath instead of throwing.
+	/// </summary>
 	static void Log4AMQP(string status, string timestamp, string type, string topic, string text, string exchange, string routingKey, string logPath)
 	{
+		var headers = new Dictionary<string, object>() { { "status", status }, { "timestamp", timestamp }, { "type", type }, { "origin", topic } };
+		try
+		{
+			AmqpClient.Publish(exchange, routingKey, text, new AMQPProps(headers, "12456", 1, "10000"));
+		}
+		catch (Exception e)
+		{
+			Log4File("ERROR", timestamp, "Logger", "Log4AMQP", "Unable to send log message: " + e.Message, logPath);
+		}
 	}
 
 	static void Log4AMQP(string status, string timestamp, string type, string topic, AmqpExchangeReceivedMessage msg, string exchange, string routingKey, string logPath)
 	{
+		Log4AMQP(status, timestamp, type, topic, MsgText(status, msg), exchange, routingKey, logPath);
+	}
+
+	/// <summary>
+	/// The whole message for ERROR and WARN, only its body otherwise
+	/// </summary>
+	private static string MsgText(string status, AmqpExchangeReceivedMessage msg)
+	{
+		return status == "ERROR" || status == "WARN" ? PrintMsg(msg) : Encoding.UTF8.GetString(msg.Message.Body);
 	}
 
 	/// <summary>
@@ -202,8 +240,24 @@ public class Logger : MonoBehaviour
         return FileName;
     }
 
+	/// <summary>
+	/// Reads Config/LoggerConfig.xml and starts with the log file number counter
+	/// </summary>
 	private static void init()
 	{
+		var dataRoot = Directory.GetParent(Application.dataPath).ToString();
+		logConfigPath = Path.Combine(dataRoot, "Config", "LoggerConfig.xml");
+		doc.Load(logConfigPath);
 
+		PathToLogFile = Path.Combine(dataRoot, doc.DocumentElement.SelectSingleNode("/LoggerConfig/PathToLogFile").InnerText);
+		MinStatusToAMQPLog = doc.DocumentElement.SelectSingleNode("/LoggerConfig/MinStatusToAMQPLog").InnerText;
+		MaxLogFiles = ushort.Parse(doc.DocumentElement.SelectSingleNode("/LoggerConfig/MaxLogFiles").InnerText);
+		MaxFileSizeInMB = ushort.Parse(doc.DocumentElement.SelectSingleNode("/LoggerConfig/MaxFileSizeInMB").InnerText);
+		NodeExchange = doc.DocumentElement.SelectSingleNode("/LoggerConfig/NodeExchange").InnerText;
+		NodeRoutingKey = doc.DocumentElement.SelectSingleNode("/LoggerConfig/NodeRoutingKey").InnerText;
+
+		Directory.CreateDirectory(Path.GetDirectoryName(PathToLogFile));
+		CurrentFileName = PathToLogFile + counter + ".log";
+		isStarted = true;
 	}
 }
