@@ -201,6 +201,8 @@ public class VideoManager : MonoBehaviour
 
     public void OpenInMileStone()
     {
-
+        // Адрес камеры, которую сейчас показывает плеер карточки полосы
+        string url = LaneCardPlayer.GetComponent<UMP.UniversalMediaPlayer>().Path;
+        MessageController.Instance.OpenInMileStoneByIP(new Uri(url).Host);
     }
 }
