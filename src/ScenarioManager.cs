@@ -237,6 +237,12 @@ public class ScenarioManager : MonoBehaviour
 
     public void DeleteAllElements()
     {
+        foreach (List<ScenarioElement> scenarios in ScenarioJournal.Values)
+        {
+            foreach (ScenarioElement scenario in scenarios)
+                Destroy(scenario.obj);
+            scenarios.Clear();
+        }
     }
 
     public void RunScenario(string name)
