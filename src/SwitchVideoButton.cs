@@ -20,5 +20,6 @@ public class SwitchVideoButton : MonoBehaviour {
     
     void SwitchVideo()
     {
+        UIManager.Instance.SwitchVideo(position);
     }
 }

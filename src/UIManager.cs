@@ -464,6 +464,36 @@ public class UIManager : MonoBehaviour
     {
     }
 
+    /// <summary>
+    /// Меняет местами малую видеопанель в позиции position ("RU" или "RD") и большую VideoL
+    /// </summary>
+    public void SwitchVideo(string position)
+    {
+        if (StartCoordMove || StartSizeMove)
+            return;
+
+        GameObject small = position == "RU" ? VideoRU : VideoRD;
+        RectTransform smallRect = small.GetComponent<RectTransform>();
+        RectTransform largeRect = VideoL.GetComponent<RectTransform>();
+        Vector2 smallPos = smallRect.anchoredPosition;
+        Vector2 largePos = largeRect.anchoredPosition;
+        Rect smallSize = smallRect.rect;
+        Rect largeSize = largeRect.rect;
+
+        StartCoordMove = true;
+        StartSizeMove = true;
+        StartCoroutine(SwapVideoCoroutineCoord(smallRect, (int)largePos.x, (int)largePos.y));
+        StartCoroutine(SwapVideoCoroutineSize(smallRect, (int)largeSize.width, (int)largeSize.height));
+        StartCoroutine(SwapVideoCoroutineCoord(largeRect, (int)smallPos.x, (int)smallPos.y));
+        StartCoroutine(SwapVideoCoroutineSize(largeRect, (int)smallSize.width, (int)smallSize.height));
+
+        if (position == "RU")
+            VideoRU = VideoL;
+        else
+            VideoRD = VideoL;
+        VideoL = small;
+    }
+
     public void OnClickONOFFMiniMap()
     {
         if (!VideoPanelOn)
