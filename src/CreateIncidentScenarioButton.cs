@@ -13,6 +13,10 @@ public class CreateIncidentScenarioButton : MonoBehaviour {
     {
         if (string.IsNullOrEmpty(innerText.text))
             return;
+        string laneID = UIManager.Instance.CurrentLane;
+        MessageController.Instance.RunScenario("NULL", laneID, "CREATE_INCIDENT", DispatcherListManager.Instance.authorizedDispatcherID,
+            ScenarioManager.Instance.ScenarioJournal[laneID].Find(x => x.scenarioName == "CREATE_INCIDENT").uuID, innerText.text.TrimEnd('\r', '\n'));
+        innerText.text = "";
     }
     public void OnScenarioTextChanged()
     {
