@@ -32,7 +32,7 @@ public class ScenarioElement
 
     public void SetOrder(int _order)
     {
-        UI.transform.SetSiblingIndex(order);
+        UI.transform.SetSiblingIndex(_order);
     }
 
     public void SetScenarioAnim(string state, string errMessage="")
