@@ -122,7 +122,7 @@ public class DispatcherListManager: MonoBehaviour
         }
 
         GameObject JobListJournalItem = Instantiate(BacisJobListPrefab, PageJobList.transform);
-        JobListJournal.Add(new JobListElement(JobListJournalItem, uuID, imageText, upperText, lowerText, false));
+        JobListJournal.Add(new JobListElement(JobListJournalItem, uuID, imageText, upperText, lowerText, isActive));
 
         UpdateNoJobListsText();
     }
