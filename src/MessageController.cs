@@ -353,6 +353,9 @@ public class MessageController : MonoBehaviour
 
             headerArgs = new Dictionary<string, object>() { { "opcode", "EV_L2_LANE_STATE" } };
             AmqpClient.BindQueue(In_Tmp_Queue_Name, In_Tmp_Headers_Exch_Name, "#", headerArgs);
+
+            headerArgs = new Dictionary<string, object>() { { "opcode", "EV_L2_LANE_MODE" } };
+            AmqpClient.BindQueue(In_Tmp_Queue_Name, In_Tmp_Headers_Exch_Name, "#", headerArgs);
             
             headerArgs = new Dictionary<string, object>() { { "opcode", "EV_L2_LANE_PHASE" } };
             AmqpClient.BindQueue(In_Tmp_Queue_Name, In_Tmp_Headers_Exch_Name, "#", headerArgs);
