@@ -121,6 +121,7 @@ public class LaneConfig : MonoBehaviour
                     laneScript.Id = plaza.lanes[i].lane_id;
                     laneScript.isReversible = string.IsNullOrWhiteSpace(plaza.lanes[i].reverse_to) ? false : true;
                     laneScript.ReverseId = laneScript.isReversible ? plaza.lanes[i].reverse_to : "0";
+                    laneScript.PvpName = plaza.name;
                     laneScript.RegisterLane();
                 }
                 x0 += deltaMiniLaneView * plaza.lanes.Length + deltaForPlaza;
