@@ -139,9 +139,10 @@ public static class Scene
         Script<ShowPasswordButton>(Child(root, "ShowPasswordButton"));
         Get<GameObject>(dispatchers, "PVPNum").AddComponent<Text>();
         Get<JournalElement>(dispatchers, "LoginFieldJE").isExpandable = true;
-        var password = Get<InputField>(dispatchers, "Password").gameObject;
-        password.AddComponent<Image>();
-        password.AddComponent<InputFieldBehaviour>();
+        var password = Get<InputField>(dispatchers, "Password");
+        password.contentType = InputField.ContentType.Password;
+        password.gameObject.AddComponent<Image>();
+        password.gameObject.AddComponent<InputFieldBehaviour>();
 
         Fill(Child(root, "Tooltip").AddComponent<Tooltip>());
         Child(root, "TooltipTextUI").AddComponent<TooltipTextUI>().text = "Подсказка";

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -8,6 +7,7 @@ using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -20,7 +20,7 @@ public class Plaza : IDisposable
 {
     public static readonly string Root = FindRoot();
     Backend backend;
-    public readonly ConcurrentQueue<(string Service, IDictionary<string, object> Headers, string Body)> Sent = new();
+    readonly List<(string Service, IDictionary<string, object> Headers, string Body)> sent = new();
     public readonly GameObject SceneRoot;
 
     /// <summary>Builds the scene with Application.dataPath at dataPath (the repository's src by default)
@@ -28,6 +28,8 @@ public class Plaza : IDisposable
     public Plaza(string dataPath = null, bool wait = true)
     {
         Directory.SetCurrentDirectory(Root);
+        foreach (var (name, value) in new[] { ("isStarted", (object)false), ("counter", 1) })
+            typeof(Logger).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
         Application.dataPath = dataPath ?? Path.Combine(Root, "src");
         Connect();
         SceneRoot = Scene.Build();
@@ -45,18 +47,84 @@ public class Plaza : IDisposable
     public void Connect()
     {
         backend = new Backend(Root);
-        backend.Received += (service, headers, body) => Sent.Enqueue((service, headers, body));
+        backend.Received += (service, headers, body) => { lock (sent) sent.Add((service, headers, body)); };
     }
+
+    /// <summary>Also keeps what the client publishes to this exchange.</summary>
+    public void Listen(string service, string exchange) => backend.Listen(service, exchange);
 
     /// <summary>Publishes as a back-end service: string headers arrive as UTF-8 bytes.</summary>
     public void Publish(string service, object headers, string body = "", string routingKey = null) =>
         backend.Publish(service, headers.GetType().GetProperties().ToDictionary(p => p.Name, p => p.GetValue(headers)), body, routingKey);
 
-    /// <summary>The headers of the next message the client sends with this opcode.</summary>
-    public IDictionary<string, object> Next(string opcode)
+    /// <summary>The first message the client has sent, and the test not yet taken, that matches.</summary>
+    public (string Service, IDictionary<string, object> Headers, string Body) Next(Func<(string Service, IDictionary<string, object> Headers, string Body), bool> match)
     {
-        IDictionary<string, object> found = null;
-        Until(() => Sent.TryDequeue(out var m) && Text(m.Headers["opcode"]) == opcode && (found = m.Headers) != null);
+        var found = default((string, IDictionary<string, object>, string));
+        Until(() =>
+        {
+            lock (sent)
+            {
+                int i = sent.FindIndex(m => match(m));
+                if (i < 0) return false;
+                found = sent[i];
+                sent.RemoveAt(i);
+                return true;
+            }
+        });
+        return found;
+    }
+
+    public IDictionary<string, object> Next(string opcode) => Next(m => m.Headers.TryGetValue("opcode", out var o) && Text(o) == opcode).Headers;
+
+    /// <summary>Messages with this opcode the client has sent and the test not taken.</summary>
+    public int Count(string opcode)
+    {
+        Frames(20);
+        lock (sent) return sent.Count(m => m.Headers.TryGetValue("opcode", out var o) && Text(o) == opcode);
+    }
+
+    /// <summary>The scene's object with this name, active or not.</summary>
+    public GameObject Named(string name) => Named(SceneRoot.transform, name).gameObject;
+
+    static Transform Named(Transform parent, string name) =>
+        parent.name == name ? parent : parent.Cast<Transform>().Select(child => Named(child, name)).FirstOrDefault(found => found != null);
+
+    /// <summary>The lane view of the main place with this id.</summary>
+    public LaneView Lane(string id) => Field<GameObject>(Find<LaneConfig>(), "mainPlace").GetComponentsInChildren<LaneView>().First(v => v.Id == id);
+
+    /// <summary>Opens the lane card with a click on the lane's view.</summary>
+    public void Open(string id)
+    {
+        Click(Lane(id));
+        Assert.Equal(id, UIManager.Instance.CurrentLane);
+    }
+
+    /// <summary>Logs the dispatcher u1 in, as the dispatcher would: the list, a click on the name, the password.</summary>
+    public void Login()
+    {
+        Click(Field<GameObject>(UIManager.Instance, "UserButtonObj").GetComponent<UserButton>());
+        Publish("LoginEngine", new { opcode = "MS_USER_LIST" }, Dispatchers);
+        Until(() => DispatcherListManager.Instance.JobListJournal.Count == 2);
+        Frames(1);
+        Click(DispatcherListManager.Instance.JobListJournal[0].obj.GetComponent<Button>());
+        Field<InputField>(DispatcherListManager.Instance, "Password").text = "secret";
+        Click(Field<GameObject>(DispatcherListManager.Instance, "SwitchDispatcherButton").GetComponent<Button>());
+        Next("MS_USER_LOGIN");
+        Publish("LoginEngine", new { opcode = "MS_USER_LOGIN_OK" }, "[{\"token\":\"t1\",\"lane\":\"\"}]");
+        Until(() => DispatcherListManager.Instance.isAuthorized);
+    }
+
+    public const string Dispatchers = "[{\"login\":\"ivanov\",\"name\":\"Иван Иванов\",\"title\":\"Диспетчер\",\"user_id\":\"u1\",\"active\":false},"
+        + "{\"login\":\"petrov\",\"name\":\"Пётр\",\"title\":\"Старший\",\"user_id\":\"u2\",\"active\":true}]";
+
+    /// <summary>A scenario the WorkFlowEngine creates for the open lane.</summary>
+    public ScenarioElement Scenario(string uuID, string name, int order)
+    {
+        var lane = UIManager.Instance.CurrentLane;
+        Publish("WorkFlowEngine", new { opcode = "SCENARIO_CREATE", uuID, laneID = lane, scenarioName = name, upperText = name, order = order.ToString() });
+        ScenarioElement found = null;
+        Until(() => (found = ScenarioManager.Instance.ScenarioJournal[lane].Find(x => x.uuID == uuID)) != null);
         return found;
     }
 

@@ -40,4 +40,20 @@ public class RuleTests
             Assert.Contains("ERROR Config file UIVersion is not found", Log());
         }
     }
+
+    [Fact]
+    public void LoggerRotatesFilesAndWritesWhatItCannotSend()
+    {
+        var dataPath = Copy(dir => File.WriteAllText(Path.Combine(dir, "LoggerConfig.xml"), File.ReadAllText(Path.Combine(dir, "LoggerConfig.xml"))
+            .Replace("<MaxLogFiles>5<", "<MaxLogFiles>2<").Replace("<MaxFileSizeInMB>10<", "<MaxFileSizeInMB>0<")));
+        using var plaza = new Plaza(dataPath, wait: false);
+        string Read(int n) => File.ReadAllText(Path.Combine(Path.GetDirectoryName(dataPath), "logs", "dispatcher_" + n + ".log"));
+        Logger.LogError("first");
+        Assert.Contains("ERROR Logger Log4AMQP Unable to send log message", Read(1));
+        Logger.LogInfo("second");
+        Logger.LogInfo("third");
+        Assert.EndsWith("INFO Application Logger second" + System.Environment.NewLine, Read(2));
+        Assert.DoesNotContain("first", Read(1));
+        Assert.EndsWith("INFO Application Logger third" + System.Environment.NewLine, Read(1));
+    }
 }

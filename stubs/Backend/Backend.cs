@@ -37,7 +37,8 @@ public class Backend : IDisposable
             Listen("Log", (string)XElement.Load(logger).Element("NodeExchange"));
     }
 
-    void Listen(string service, string exchange)
+    /// <summary>Declares the exchange and reports what is published to it as from service.</summary>
+    public void Listen(string service, string exchange)
     {
         if (exchange == null) return;
         channel.ExchangeDeclare(exchange, "topic");
