@@ -569,6 +569,7 @@ public class TransactionManager : MonoBehaviour
         LineIsEmptyText.SetActive(false);
         TransactionFields.SetActive(true);
         AddVehicleButton.SetActive(false);
+        DeleteTSButton.SetActive(true);
 
         string start_payment_dt_parsrd = DateTime.Parse(tr.start_payment_dt).ToString("M") + ", " + DateTime.Parse(tr.start_payment_dt).ToString("T");
         EntryTime_text.text = START_PAYMENT_DT_TEXT + start_payment_dt_parsrd;
