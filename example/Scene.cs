@@ -31,8 +31,9 @@ public static class Scene
         Fill(messages.NoSignalPanel.AddComponent<NoSignalTextScript>());
 
         var ui = Child(root, "UIManager").AddComponent<UIManager>();
-        ui.plazaViewButtonPrefab = Script<PlazaViewButton>(Child(prefabs, "plazaViewButtonPrefab")).gameObject;
-        ui.plazaViewButtonPrefab.AddComponent<ColliderCameraMover>();
+        // The camera mover comes first, so the plaza button's own move to its plaza is the last.
+        var plazaButton = Script<ColliderCameraMover>(Child(prefabs, "plazaViewButtonPrefab")).gameObject;
+        ui.plazaViewButtonPrefab = Script<PlazaViewButton>(plazaButton).gameObject;
         Fill(ui);
         foreach (var tween in new[] { "LanePassportTween", "UserTween", "VideoTween" })
             Get<EasyTween>(ui, tween).gameObject.SetActive(false);
