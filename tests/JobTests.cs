@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using CymaticLabs.Unity3D.Amqp;
 using Xunit;
 using static Plaza;
 
@@ -275,4 +276,318 @@ public class JobTests
         Assert.Contains("INFO Application UIManager.cs User button was clicked", file);
         Assert.Contains("ERROR Application Logger Request with ID r404 doesn't exist", file);
     }
+
+    [Fact]
+    public void ClockAndVersion()
+    {
+        using var plaza = new Plaza();
+        Assert.Equal(File.ReadAllText(Path.Combine(Root, "src", "Resources", "VERSION.txt")), Field<Text>(UIManager.Instance, "VersionText").text);
+        var (time, current) = (UIManager.Instance.TimeText, Field<Text>(DispatcherListManager.Instance, "CurrentTime"));
+        (time.text, current.text) = ("", "");
+        Until(() => time.text == System.DateTime.Now.ToShortTimeString() && current.text == System.DateTime.Now.ToString("HH:mm"), 3);
+    }
+
+    [Fact]
+    public void Navigation()
+    {
+        using var plaza = new Plaza();
+        var ui = UIManager.Instance;
+        var camera = plaza.Named("MainCamera").transform;
+        foreach (var (id, image, white, position, miniMap) in new[] {
+            ("Map", "Image_Map", "MapViewWhite", State.CAM_POS_NAV_MAP, false), ("69", "Image_69", "White_69", State.CAM_POS_69, true),
+            ("133", "Image_133", "White_133", State.CAM_POS_133, true), ("177", "Image_177", "White_177", State.CAM_POS_177, true),
+            ("Table", "Image_Table", "TableViewWhite", State.CAM_POS_TABLE, true), ("Central", "Image_Central", "CentralViewWhite", State.CAM_POS_MAIN, false) })
+        {
+            Click(plaza.Named("Navigation" + id).GetComponent<Button>());
+            Assert.Equal(position, (Vector2)camera.position);
+            Assert.Same(Field<Sprite>(ui, white), Field<Image>(ui, image).sprite);
+            Assert.Equal(miniMap, ui.MiniMap.activeSelf);
+        }
+        Assert.Same(Field<Sprite>(ui, "MapViewGrey"), Field<Image>(ui, "Image_Map").sprite);
+
+        var miniMapButton = plaza.Named("MiniMapButton").GetComponent<Button>();
+        Click(miniMapButton);
+        Assert.False(ui.MiniMap.activeSelf);
+        Click(plaza.Named("NavigationMap").GetComponent<Button>());
+        Click(miniMapButton);
+        Assert.True(ui.MiniMap.activeSelf);
+
+        var plazaButton = ui.PlazaDataList[0];
+        Click(plazaButton.viewButton);
+        Assert.Equal(plazaButton.camPos, (Vector2)camera.position);
+        Assert.Same(Field<Sprite>(plazaButton.viewButton, "BtnSpriteWhite"), Field<Image>(plazaButton.viewButton, "BtnImage").sprite);
+    }
+
+    [Fact]
+    public void LaneDevices()
+    {
+        using var plaza = new Plaza();
+        var refs = LaneViewManager.Instance.LaneRefs["7.1.69.01"];
+        var views = refs.OfType<LaneView>().Distinct().ToArray();
+        var mini = refs.OfType<LaneMiniView>().First();
+        Assert.Equal(2, views.Length);
+        foreach (var (zone, loop) in new[] { ("Entry", "TopLoop"), ("POS", "MidLoop"), ("Exit", "BotLoop") })
+        {
+            plaza.Publish("DW", new { opcode = "EV_L2_DEVS_LOOP", lane_id = "7.1.69.01", zone, state = "ON" });
+            Until(() => views.All(v => Field<SpriteRenderer>(v, loop).sprite == v.LoopON));
+        }
+        plaza.Publish("DW", new { opcode = "EV_L2_DEVS_LIGHTS", lane_id = "7.1.69.01", zone = "Entry", mode = "RED" });
+        plaza.Publish("DW", new { opcode = "EV_L2_DEVS_LIGHTS", lane_id = "7.1.69.01", zone = "Exit", mode = "GREEN" });
+        Until(() => views.All(v => v.TrafficLightTop.sprite == v.TrafficLightTopRED && v.TrafficLightBot.sprite == v.TrafficLightBotGREEN)
+            && mini.TrafficLightTop.sprite == mini.TrafficLightTopRED && mini.TrafficLightBot.sprite == mini.TrafficLightBotGREEN);
+        plaza.Publish("DW", new { opcode = "EV_L2_DEVS_BARRIER", lane_id = "7.1.69.01", zone = "Entry", device_state = "OPEN" });
+        plaza.Publish("DW", new { opcode = "EV_L2_DEVS_BARRIER", lane_id = "7.1.69.01", zone = "Exit", device_state = "OPEN" });
+        Until(() => views.All(v => !v.TopBarrier.activeSelf && !v.BotBarrier.activeSelf) && !mini.TopBarrier.activeSelf);
+    }
+
+    [Fact]
+    public void TransactionJournal()
+    {
+        using var plaza = new Plaza();
+        plaza.Open("7.1.69.01");
+        var tm = TransactionManager.Instance;
+        var start = System.DateTime.Now.AddSeconds(-65);
+        plaza.Publish("WorkFlowEngine", Transaction("OBU", start, "", pan: "1234567"));
+        Until(() => Field<GameObject>(tm, "TransactionFields").activeSelf);
+        Assert.False(Field<GameObject>(tm, "LineIsEmptyText").activeSelf);
+        Assert.Equal("Дата и время въезда: " + start.ToString("M") + ", " + start.ToString("T"), Field<Text>(tm, "EntryTime_text").text);
+        Assert.Equal(("Класс ТС на въезде: 2", "Класс ТС на оплате: 2", "Тариф: Тариф 2"),
+            (Field<Text>(tm, "RecognisedClass_text").text, Field<Text>(tm, "PayClass_upperText").text, Field<Text>(tm, "Tariff_text").text));
+        Assert.Equal(("Способ оплаты: OBU", "Номер транспондера: 1234567"), (Field<Text>(tm, "PaymentType_text").text, Field<Text>(tm, "TransponderNumber_upperText").text));
+        Assert.False(tm.ErrorMsgField.activeSelf);
+        Until(() => Field<Text>(tm, "TimeOnLane_text").text.StartsWith("Время нахождения на полосе: 1 мин"), 3);
+
+        plaza.Publish("WorkFlowEngine", Transaction("OBU", start, "Транспондер в стоп-листе", pan: "1234567"));
+        Until(() => tm.ErrorMsgField.activeSelf && tm.ErrorMsgFieldText.text == "Транспондер в стоп-листе");
+        plaza.Publish("WorkFlowEngine", new { opcode = "TRANSACTION_CLEAR", laneID = "7.1.69.01" });
+        Until(() => Field<GameObject>(tm, "LineIsEmptyText").activeSelf);
+        Assert.False(Field<GameObject>(tm, "TransactionFields").activeSelf);
+    }
+
+    [Fact]
+    public void OperatorOverrides()
+    {
+        using var plaza = new Plaza();
+        plaza.Login();
+        plaza.Open("7.1.69.01");
+        var tm = TransactionManager.Instance;
+        foreach (var (uuID, name) in new[] { ("sc", "SET_CLASS"), ("sp", "PUSH_TRANSACTION"), ("sd", "DELETE_VEHICLE") })
+            plaza.Scenario(uuID, name, 0);
+        plaza.Publish("WorkFlowEngine", Transaction("GRNZ", System.DateTime.Now, "", plate: "А001АА77"));
+        Until(() => Field<GameObject>(tm, "TransactionFields").activeSelf);
+        Assert.Equal("Гос. регистрационный знак (ГРНЗ): А001АА77", Field<Text>(tm, "GRNZ_upperText").text);
+        void Done(string uuID) => plaza.Publish("WorkFlowEngine", new { opcode = "SCENARIO_FULFILL", uuID, laneID = "7.1.69.01" });
+
+        Click(plaza.Named("Class3").GetComponent<Button>());
+        var setClass = plaza.Next(m => Plaza.Text(m.Headers["opcode"]) == "SCENARIO_RUN");
+        Assert.Equal(("SET_CLASS", "{\"claimed_class\":\"3\"}"), (Text(setClass.Headers["scenarioName"]), setClass.Body));
+        Done("sc");
+        Until(() => tm.PayClass_IsChanged);
+        Assert.Equal("Класс переопределен: 3", Field<Text>(tm, "PayClass_lowerText").text);
+        Assert.Same(Field<Sprite>(tm, "CarClassIcon_3"), Field<Image>(tm, "PayClass_icon").sprite);
+        Click(Field<Button>(tm, "PayClass_button_return"));
+        Assert.Equal("{\"claimed_class\":\"2\"}", plaza.Next(m => Plaza.Text(m.Headers["opcode"]) == "SCENARIO_RUN").Body);
+        Done("sc");
+        Until(() => !tm.PayClass_IsChanged);
+        Assert.False(Field<Text>(tm, "PayClass_lowerText").gameObject.activeSelf);
+
+        var release = Field<GameObject>(tm, "ReleaseTSButton");
+        Click(Field<JournalElement>(tm, "GRNZ_JE").btn);
+        var grnz = Field<InputField>(tm, "GRNZ_inputField");
+        Until(() => grnz.isFocused);
+        grnz.text = "В777ОР99\r";
+        Assert.Equal("Гос. регистрационный знак (ГРНЗ): В777ОР99", Field<Text>(tm, "GRNZ_lowerText").text);
+        Assert.True(release.activeSelf);
+        Click(Field<Button>(tm, "GRNZ_button_return"));
+        Assert.False(Field<Text>(tm, "GRNZ_lowerText").gameObject.activeSelf);
+        Assert.False(release.activeSelf);
+
+        var transponder = Field<InputField>(tm, "TransponderNumber_inputField");
+        var cathegory = Field<JournalElement>(tm, "Cathegory_JE").btn;
+        Click(Field<JournalElement>(tm, "TransponderNumber_JE").btn);
+        Until(() => transponder.isFocused);
+        transponder.text = "998877\n";
+        Assert.Equal("Номер транспондера: 998877", Field<Text>(tm, "TransponderNumber_lowerText").text);
+        Assert.False(cathegory.enabled);
+        Click(Field<Button>(tm, "TransponderNumber_button_return"));
+        Assert.True(cathegory.enabled);
+        Click(plaza.Named("Cathegory1").GetComponent<Button>());
+        Assert.Equal("разрешен", Field<Text>(tm, "Cathegory_upperText").text);
+        Click(Field<Button>(tm, "Cathegory_button_return"));
+        Assert.Equal("<нет>", Field<Text>(tm, "Cathegory_upperText").text);
+
+        Click(plaza.Named("Cathegory2").GetComponent<Button>());
+        transponder.text = "556677\r";
+        Click(release.GetComponent<Button>());
+        var push = plaza.Next(m => Plaza.Text(m.Headers["opcode"]) == "SCENARIO_RUN");
+        Assert.Equal(("PUSH_TRANSACTION", "sp", "{\"claimed_class\":0,\"exempt_user\":2,\"pan\":\"556677\"}"), (Text(push.Headers["scenarioName"]), Text(push.Headers["uuID"]), push.Body));
+        plaza.Publish("WorkFlowEngine", new { opcode = "SCENARIO_PENDING", uuID = "sp", laneID = "7.1.69.01" });
+        plaza.Publish("WorkFlowEngine", new { opcode = "SCENARIO_REJECT", uuID = "sp", laneID = "7.1.69.01", errMessage = "Отказ АСУ" });
+        Until(() => tm.ErrorMsgScenarioField.activeSelf && tm.ErrorMsgScenarioFieldText.text == "Отказ АСУ");
+        Done("sp");
+        Until(() => !tm.ErrorMsgScenarioField.activeSelf);
+        Assert.Equal("Номер транспондера: 556677", Field<Text>(tm, "TransponderNumber_upperText").text);
+
+        Click(Field<GameObject>(tm, "DeleteTSButton").GetComponent<Button>());
+        var delete = plaza.Next(m => Plaza.Text(m.Headers["opcode"]) == "SCENARIO_RUN");
+        Assert.Equal(("DELETE_VEHICLE", "sd"), (Text(delete.Headers["scenarioName"]), Text(delete.Headers["uuID"])));
+    }
+
+    [Fact]
+    public void Incidents()
+    {
+        using var plaza = new Plaza();
+        plaza.Open("7.1.69.01");
+        var dt = System.DateTime.Now.AddMinutes(-2).ToString("yyyy-MM-dd HH:mm:ss");
+        var icon = System.Convert.ToBase64String(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' });
+        string Incident(string lane, string uuid) => $"{{\"lane_id\":\"{lane}\",\"dt\":\"{dt}\",\"uuid\":\"{uuid}\",\"badge\":\"#FF0000\",\"icon\":\"{icon}\",\"title\":\"Затор\","
+            + $"\"source\":\"{new string('и', 50)}\",\"message\":\"{new string('с', 50)}\",\"controls\":[1,2]}}";
+        plaza.Publish("IncidentSystem", new { opcode = "MSG_INCIDENT_LIST" }, $"{{\"operationId\":\"o1\",\"incidents\":[{Incident("7.1.69.01", "i1")},{Incident("7.1.69.02", "i2")}]}}");
+        plaza.Publish("IncidentSystem", new { opcode = "MSG_INCIDENT_CREATE" }, Incident("7.1.69.01", "i3"));
+        var journal = IncidentManager.Instance.IncidentJournal;
+        Until(() => journal["7.1.69.01"].Count == 2);
+        var lane = plaza.Lane("7.1.69.01");
+        Assert.Equal((true, "2"), (lane.alertElements.activeSelf, lane.countOfIncident.text));
+        Assert.Equal("1", plaza.Lane("7.1.69.02").countOfIncident.text);
+        Assert.False(journal["7.1.69.02"][0].obj.activeSelf);
+
+        var ui = journal["7.1.69.01"][1].UI;
+        Assert.Equal(("Затор", new string('и', 45) + "...", new string('с', 45) + "..."), (Field<Text>(ui, "Title").text, Field<Text>(ui, "upperText").text, Field<Text>(ui, "innerText").text));
+        var shortDate = System.DateTime.Parse(dt).ToShortDateString();
+        Assert.Equal(shortDate.Remove(shortDate.Length - 5) + " " + System.DateTime.Parse(dt).ToShortTimeString(), Field<Text>(ui, "dateTime").text);
+        Assert.Equal(new Color(1, 0, 0), Field<Image>(ui, "Badge").color);
+        Assert.Equal(System.Convert.FromBase64String(icon), ((Texture2D)Field<RawImage>(ui, "Icon").texture).bytes);
+        Until(() => Field<Text>(ui, "TimeOnLane").text.StartsWith("2 мин"), 3);
+
+        plaza.Publish("IncidentSystem", new { opcode = "MSG_INCIDENT_DELETE" }, "{\"lane_id\":\"7.1.69.01\",\"operationId\":\"o2\",\"uuid\":\"i1\"}");
+        Until(() => lane.countOfIncident.text == "1");
+        var control = ui.ControlPanel.transform.Cast<Transform>().Select(t => t.GetComponent<IncidentControlBtn>()).ToArray();
+        Assert.Equal(2, control.Length);
+        Click(control[1].Btn);
+        var sent = plaza.Next(m => Plaza.Text(m.Headers["opcode"]) == "MSG_INCIDENT_CONTROL");
+        Assert.Equal("{\"lane_id\":\"7.1.69.01\",\"operationId\":\"MSG_INCIDENT_CONTROL\",\"uuid\":\"i3\",\"control\":2}", sent.Body);
+    }
+
+    [Fact]
+    public void Passages()
+    {
+        using var plaza = new Plaza();
+        plaza.Open("7.1.69.01");
+        string Pass(int n, string title, bool anomaly) => $"{{\"lane_id\":\"7.1.69.01\",\"uuid\":\"p{n}\",\"time\":\"12:0{n % 10}\",\"title\":[{title}],"
+            + $"\"recognized_plate\":\"А00{n}АА\",\"claimed_class\":\"{n % 5}\",\"class_string\":\"Класс 2/3\",\"acquirer\":\"Банк\",\"payment_mean\":\"Карта\","
+            + $"\"anomaly\":{(anomaly ? "true" : "false")},\"anomaly_reason\":\"Несовпадение класса\",\"transaction\":{{\"uuid\":\"t{n}\",\"recognized_plate\":\"А00{n}АА\"}}}}";
+        plaza.Publish("DrivesSystem", new { opcode = "MSG_PASSAGE_LIST" }, $"[{Pass(2, "\"OBU 1\",\"OBU 2\",\"OBU 3\"", true)},{Pass(1, "\"Проезд\"", false)}]");
+        var journal = DrivesManager.Instance.DrivesJournal["7.1.69.01"];
+        Until(() => journal.Count == 2);
+        var (two, three) = (journal[0].UI, journal[1].UI);
+        Assert.True(Field<GameObject>(two, "two_strings_view").activeSelf);
+        Assert.Equal(("Проезд", "Банк • Карта", "t1"), (Field<Text>(two, "upper_text_two_strings").text, Field<Text>(two, "lower_text_two_strings").text, Field<Text>(two, "uuid_drop_down").text));
+        Assert.True(Field<GameObject>(three, "three_strings_view").activeSelf);
+        Assert.Equal(("OBU 1", "Несовпадение класса"), (Field<Text>(three, "upper_text_three_strings").text, Field<Text>(three, "anomaly_reason_three_strings").text));
+        var je = three.GetComponent<JournalElement>();
+        Assert.Equal(new[] { "OBU 2", "OBU 3" }, je.dropDownPanel.GetComponentsInChildren<Text>().Select(t => t.text));
+        Assert.True(je.isExpandable);
+
+        plaza.Publish("DrivesSystem", new { opcode = "MSG_PASSAGE_DATA" }, "[" + string.Join(",", Enumerable.Range(1, 55).Select(n => Pass(n, "\"Проезд\"", false))) + "]");
+        Until(() => journal.Count == 50 && journal[0].passData.uuid == "p50");
+        Click(plaza.Named("UpdatePassagesListButton").GetComponent<Button>());
+        Assert.Equal("7.1.69.01", Text(plaza.Next("MSG_PASSAGE_LIST_RQ")["lane_id"]));
+    }
+
+    [Fact]
+    public void Requests()
+    {
+        using var plaza = new Plaza();
+        plaza.Listen("RequestEngine", "requestengine.responce");
+        var requests = RequestManager.Instance;
+        plaza.Publish("RequestEngine", new { opcode = "REQUEST_CREATE", uuID = "r1", visibleID = "17", upperText = "Помощь", lowerText = "Полоса 2", dateTime = "12:00", laneID = "7.1.69.02" });
+        Until(() => requests.RequestJournal.Count == 1);
+        Assert.Equal((true, "1"), (Field<GameObject>(requests, "Counter").activeSelf, Field<Text>(requests, "CounterText").text));
+        Assert.False(Field<GameObject>(requests, "NoRequestsText").activeSelf);
+        var ui = requests.RequestJournal[0].UI;
+        Frames(1);
+        Click(ui.GetComponent<Button>());
+        Assert.Equal("7.1.69.02", UIManager.Instance.CurrentLane);
+        plaza.Publish("RequestEngine", new { opcode = "REQUEST_UPDATE", uuID = "r1", visibleID = "17", upperText = "Срочно", lowerText = "Полоса 2", dateTime = "12:01" });
+        Until(() => Field<Text>(ui, "upperText").text == "Срочно");
+        Click(Field<Button>(ui, "AcceptRequestButton"));
+        Assert.Empty(requests.RequestJournal);
+        Assert.False(Field<GameObject>(requests, "Counter").activeSelf);
+        plaza.Next("REQUEST_ACCEPT");
+
+        plaza.Publish("RequestEngine", new { opcode = "SET_PIC", laneID = "7.1.69.01", pic = "SET_CLOCK_ON" });
+        var lane = plaza.Lane("7.1.69.01");
+        Until(() => lane.Request.gameObject.activeSelf && lane.Request.sprite == lane.Clock);
+        plaza.Publish("RequestEngine", new { opcode = "SET_PIC", laneID = "7.1.69.01", pic = "SET_PIC_OFF" });
+        Until(() => !lane.Request.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void Screenshots()
+    {
+        using var plaza = new Plaza();
+        plaza.Open("7.1.69.01");
+        Until(() => Field<object>(MessageController.Instance, "Screenshots_Subscription") != null);
+        foreach (var key in new[] { "APP", "ARM" })
+            plaza.Publish("Screenshots", new { topic = "c.7.n.1.p.69.l.01." + key }, key + " picture", "c.7.n.1.p.69.l.01." + key);
+        byte[] Shown(RawImage image) => (image.texture as Texture2D)?.bytes;
+        Until(() => Shown(MessageController.Instance.APPImage)?.Length == 11 && Shown(MessageController.Instance.ARMImage)?.Length == 11);
+        Assert.Equal("ARM picture", System.Text.Encoding.UTF8.GetString(Shown(MessageController.Instance.ARMImage)));
+        Click(plaza.Named("LaneButtonUIButtonObj").GetComponent<Button>());
+        var noCam = plaza.Find<VideoManager>().NoCamSprite;
+        Until(() => MessageController.Instance.APPImage.texture == noCam && MessageController.Instance.ARMImage.texture == noCam);
+        Assert.Null(Field<object>(MessageController.Instance, "Screenshots_Subscription"));
+    }
+
+    [Fact]
+    public void SmallUiBehaviours()
+    {
+        using var plaza = new Plaza();
+        var tooltip = Field<Text>(plaza.Find<Tooltip>(), "TooltipText");
+        var hint = plaza.Find<TooltipTextUI>();
+        hint.OnPointerEnter(null);
+        Frames(1);
+        Assert.Equal((true, "Подсказка"), (tooltip.gameObject.activeSelf, tooltip.text));
+        hint.OnPointerExit(null);
+        Frames(1);
+        Assert.False(tooltip.gameObject.activeSelf);
+
+        plaza.Open("7.1.69.01");
+        plaza.Publish("IncidentSystem", new { opcode = "MSG_INCIDENT_CREATE" }, "{\"lane_id\":\"7.1.69.01\",\"dt\":\"2026-01-01 10:00:00\",\"uuid\":\"i1\",\"badge\":\"\",\"title\":\"t\",\"source\":\"s\",\"message\":\"m\"}");
+        Until(() => IncidentManager.Instance.IncidentJournal["7.1.69.01"].Count == 1);
+        Frames(1);
+        var je = IncidentManager.Instance.IncidentJournal["7.1.69.01"][0].obj.GetComponent<JournalElement>();
+        Click(je.btn);
+        Until(() => je.isOpen && je.rectTr.sizeDelta.y == 100 && je.dropDownPanel.activeSelf);
+        Click(je.btn);
+        Until(() => !je.isOpen && je.rectTr.sizeDelta.y == 40 && !je.dropDownPanel.activeSelf);
+
+        var password = Field<InputField>(DispatcherListManager.Instance, "Password");
+        password.Select();
+        Frames(1);
+        Assert.Equal(State.COLOR_CYAN, password.GetComponent<Image>().color);
+        Field<InputField>(TransactionManager.Instance, "GRNZ_inputField").Select();
+        Frames(1);
+        Assert.Equal(State.COLOR_GRAY, password.GetComponent<Image>().color);
+
+        var scroll = plaza.Find<WheelScrollInertia>();
+        scroll.OnScroll(new UnityEngine.EventSystems.PointerEventData { scrollDelta = new Vector2(0, -1) });
+        Frames(30);
+        Assert.Equal(100f, scroll.TransRef.anchoredPosition.y, 2);
+    }
+
+    [Fact]
+    public void Quit()
+    {
+        using var plaza = new Plaza();
+        Click(plaza.Named("QuitButton").GetComponent<Button>());
+        Assert.True(Host.QuitRequested);
+        Host.Run();
+        Assert.False(AmqpClient.Instance.IsConnected);
+    }
+
+    /// <summary>TRANSACTION_DATA as the WorkFlowEngine sends it for the lane 7.1.69.01, class 2.</summary>
+    public static object Transaction(string mop, System.DateTime start, string message, string vehicle = "v1", string pan = "", string receipt = "", string bk = "", string csc = "", string plate = "") =>
+        new { opcode = "TRANSACTION_DATA", mop, mop_msg = message, laneID = "7.1.69.01", vehicle_uuid = vehicle, startpayment_dt = start.ToString("yyyy-MM-dd HH:mm:ss"),
+            pre_class = 2, vclass = 2, fare = 150, fare_name = "Тариф 2", pan, receipt, bk, csc, plate };
 }
