@@ -28,8 +28,11 @@ public class Plaza : IDisposable
     public Plaza(string dataPath = null, bool wait = true)
     {
         Directory.SetCurrentDirectory(Root);
+        // A new start of the program: the Logger begins again with file 1.
         foreach (var (name, value) in new[] { ("isStarted", (object)false), ("counter", 1) })
             typeof(Logger).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
+        if (Directory.Exists(Path.Combine(Root, "logs")))
+            foreach (var file in Directory.GetFiles(Path.Combine(Root, "logs"), "dispatcher_*.log")) File.Delete(file);
         Application.dataPath = dataPath ?? Path.Combine(Root, "src");
         Connect();
         SceneRoot = Scene.Build();
@@ -80,7 +83,7 @@ public class Plaza : IDisposable
     /// <summary>Messages with this opcode the client has sent and the test not taken.</summary>
     public int Count(string opcode)
     {
-        Frames(20);
+        Settle();
         lock (sent) return sent.Count(m => m.Headers.TryGetValue("opcode", out var o) && Text(o) == opcode);
     }
 
@@ -159,6 +162,13 @@ public class Plaza : IDisposable
             Host.Frame();
             Thread.Sleep(5);
         }
+    }
+
+    /// <summary>Gives the broker time to deliver what was published, then runs a few frames.</summary>
+    public static void Settle()
+    {
+        Thread.Sleep(300);
+        Frames(5);
     }
 
     public static void Frames(int count)

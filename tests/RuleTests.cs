@@ -56,4 +56,160 @@ public class RuleTests
         Assert.DoesNotContain("first", Read(1));
         Assert.EndsWith("INFO Application Logger third" + System.Environment.NewLine, Read(1));
     }
+
+    [Fact]
+    public void LaneWithReverseLane()
+    {
+        using var plaza = new Plaza();
+        var (reversible, plain) = (plaza.Lane("7.1.69.02"), plaza.Lane("7.1.69.01"));
+        Assert.True(IncidentManager.Instance.IncidentJournal.ContainsKey("7.1.69.03"));
+        plaza.Open("7.1.69.02");
+        plaza.Publish("DW", new { opcode = "EV_L2_LANE_PHASE", lane_id = "7.1.69.02", state = "INACTIVE", direction = "reverse" });
+        plaza.Publish("DW", new { opcode = "EV_L2_QUEUE_STATE", lane_id = "7.1.69.02", index = "1", op = "deleted", size = "9" });
+        plaza.Publish("DW", new { opcode = "EV_L2_LANE_STATE", lane_id = "7.1.69.02", state = "INACTIVE", mode = 8 });
+        plaza.Publish("DW", new { opcode = "EV_L2_LANE_STATE", lane_id = "7.1.69.01", state = "INACTIVE", mode = 8 });
+        Until(() => !plain.laneElements.activeSelf);
+        Assert.True(reversible.laneElements.activeSelf && reversible.cleanUpElements.activeSelf);
+        Assert.Equal(("7.1.69.02", null), (reversible.Id, reversible.QueueSize));
+
+        plaza.Publish("DW", new { opcode = "EV_L2_LANE_PHASE", lane_id = "7.1.69.02", state = "ACTIVE", direction = "reverse" });
+        Until(() => UIManager.Instance.CurrentLane == "7.1.69.03");
+        Assert.Equal("03", Field<Text>(UIManager.Instance, "LaneNum").text);
+        plaza.Publish("DW", new { opcode = "EV_L2_LANE_PHASE", lane_id = "7.1.69.03", state = "ACTIVE", direction = "direct" });
+        Until(() => UIManager.Instance.CurrentLane == "7.1.69.02" && reversible.Id == "7.1.69.02");
+    }
+
+    [Fact]
+    public void TransactionOfEachMeansOfPayment()
+    {
+        using var plaza = new Plaza();
+        plaza.Open("7.1.69.01");
+        var tm = TransactionManager.Instance;
+        var start = System.DateTime.Now;
+        var paymentType = Field<GameObject>(tm, "PaymentType");
+        void Show(object transaction, string vehicle)
+        {
+            plaza.Publish("WorkFlowEngine", transaction);
+            Until(() => tm.TransactionDict["7.1.69.01"].vehicle_uuid == vehicle);
+        }
+        Show(JobTests.Transaction("CASH", start, "", "v2", receipt: "R-1"), "v2");
+        Assert.Equal(("CASH", "R-1", "<не определен>"), (tm.TransactionDict["7.1.69.01"].mop_type, tm.TransactionDict["7.1.69.01"].receipt, tm.TransactionDict["7.1.69.01"].pan));
+        Assert.Equal("Способ оплаты: CASH", Field<Text>(tm, "PaymentType_text").text);
+        Show(JobTests.Transaction("CARD", start, "", "v3", receipt: "R-2", bk: "4276********1234"), "v3");
+        Assert.Equal(("R-2", "4276********1234"), (tm.TransactionDict["7.1.69.01"].receipt, tm.TransactionDict["7.1.69.01"].bk));
+        Show(JobTests.Transaction("CSC", start, "", "v4", csc: "CSC-7"), "v4");
+        Assert.Equal(("CSC-7", ""), (tm.TransactionDict["7.1.69.01"].csc, tm.TransactionDict["7.1.69.01"].receipt));
+        Show(JobTests.Transaction("GRNZ", start, "", "v5", plate: "Е555КХ77"), "v5");
+        Assert.True(Field<JournalElement>(tm, "GRNZ_JE").gameObject.activeSelf);
+        Assert.Equal("Гос. регистрационный знак (ГРНЗ): Е555КХ77", Field<Text>(tm, "GRNZ_upperText").text);
+        Show(JobTests.Transaction("TAG", start, "", "v6", pan: "777"), "v6");
+        Assert.Equal(("", "<не определен>"), (tm.TransactionDict["7.1.69.01"].mop_type, tm.TransactionDict["7.1.69.01"].pan));
+        Assert.False(paymentType.activeSelf || Field<JournalElement>(tm, "GRNZ_JE").gameObject.activeSelf);
+        Show(new { opcode = "TRANSACTION_DATA", mop_msg = "", laneID = "7.1.69.01", vehicle_uuid = "v7", startpayment_dt = start.ToString("yyyy-MM-dd HH:mm:ss"), pre_class = 1, vclass = 1, fare_name = "Тариф 1" }, "v7");
+        Assert.Equal(("", "Класс ТС на оплате: 1"), (tm.TransactionDict["7.1.69.01"].fare, Field<Text>(tm, "PayClass_upperText").text));
+    }
+
+    [Fact]
+    public void SwitchingDispatcherWhileAuthorized()
+    {
+        using var plaza = new Plaza();
+        plaza.Login();
+        var list = DispatcherListManager.Instance;
+        var loginField = Field<JournalElement>(list, "LoginFieldJE").gameObject;
+        Click(list.JobListJournal[0].obj.GetComponent<Button>());
+        Assert.False(loginField.activeSelf);
+        Click(list.JobListJournal[1].obj.GetComponent<Button>());
+        Assert.True(loginField.activeSelf);
+        Field<InputField>(list, "Password").text = "pw2";
+        Click(plaza.Named("SwitchDispatcherButton").GetComponent<Button>());
+        Assert.Equal("u1", Text(plaza.Next("MS_USER_LOGOUT")["user_id"]));
+        Assert.Equal(0, plaza.Count("MS_USER_LOGIN"));
+        plaza.Publish("LoginEngine", new { opcode = "MS_USER_LOGOUT_OK" });
+        var login = plaza.Next("MS_USER_LOGIN");
+        Assert.Equal(("petrov", "pw2"), (Text(login["login"]), Text(login["password"])));
+        Assert.Equal("Пересменка...", Field<Text>(list, "ShiftState").text);
+        plaza.Publish("LoginEngine", new { opcode = "MS_USER_LOGIN_OK" }, "[{\"token\":\"t2\",\"lane\":\"\"}]");
+        Until(() => list.isAuthorized && list.authorizedDispatcherID == "u2" && list.token == "t2");
+    }
+
+    [Fact]
+    public void ScenariosOfOtherLanesAndForNobody()
+    {
+        using var plaza = new Plaza();
+        plaza.Open("7.1.69.01");
+        var hidden = plaza.Scenario("s1", "OPEN_BARRIER", 1);
+        var push = plaza.Scenario("s2", "PUSH_TRANSACTION", 2);
+        plaza.Publish("WorkFlowEngine", new { opcode = "SCENARIO_CREATE", uuID = "s3", laneID = "7.1.69.02", scenarioName = "X", upperText = "X", order = "1" });
+        Settle();
+        Assert.False(hidden.obj.activeSelf);
+        Assert.True(Field<GameObject>(ScenarioManager.Instance, "NoScenariosText").activeSelf);
+        Assert.Empty(ScenarioManager.Instance.ScenarioJournal["7.1.69.02"]);
+        plaza.Login();
+        Assert.True(hidden.obj.activeSelf);
+        Assert.False(push.obj.activeSelf);
+        Assert.False(Field<GameObject>(ScenarioManager.Instance, "NoScenariosText").activeSelf);
+    }
+
+    [Fact]
+    public void PassagesWithoutTransactionOrKnownLane()
+    {
+        using var plaza = new Plaza();
+        plaza.Open("7.1.69.01");
+        const string pass = "{\"lane_id\":\"7.1.69.01\",\"uuid\":\"p1\",\"time\":\"12:00\",\"title\":[\"Проезд\"],\"acquirer\":\"\",\"payment_mean\":\"Наличные\"}";
+        plaza.Publish("DrivesSystem", new { opcode = "MSG_PASSAGE_LIST" }, "[" + pass + "," + pass.Replace("7.1.69.01", "9.9.9.99") + "," + pass + "]");
+        var journal = DrivesManager.Instance.DrivesJournal["7.1.69.01"];
+        Until(() => journal.Count == 1);
+        Assert.Equal(("Наличные", ""), (Field<Text>(journal[0].UI, "lower_text_two_strings").text, Field<Text>(journal[0].UI, "uuid_drop_down").text));
+        Until(() => File.ReadAllText(Path.Combine(Root, "logs", "dispatcher_1.log")).Contains("There is no lane with ID 9.9.9.99 in Model. Failed to Add Drive."));
+    }
+
+    [Fact]
+    public void IncidentsOfUnknownLaneAndUpdates()
+    {
+        using var plaza = new Plaza();
+        string Incident(string lane, string title) => $"{{\"lane_id\":\"{lane}\",\"dt\":\"2026-01-01 10:00:00\",\"uuid\":\"i1\",\"badge\":\"\",\"title\":\"{title}\",\"source\":\"s\",\"message\":\"m\"}}";
+        plaza.Publish("IncidentSystem", new { opcode = "MSG_INCIDENT_CREATE" }, Incident("9.9.9.99", "Чужая"));
+        plaza.Publish("IncidentSystem", new { opcode = "MSG_INCIDENT_CREATE" }, Incident("7.1.69.01", "Затор"));
+        plaza.Publish("IncidentSystem", new { opcode = "MSG_INCIDENT_LIST" }, $"{{\"incidents\":[{Incident("7.1.69.01", "Авария")}]}}");
+        var journal = IncidentManager.Instance.IncidentJournal["7.1.69.01"];
+        Until(() => journal.Count == 1 && Field<Text>(journal[0].UI, "Title").text == "Авария");
+        Assert.False(Field<Image>(journal[0].UI, "Badge").gameObject.activeSelf);
+        Assert.Contains("ERROR There is no lane with ID 9.9.9.99 in Model. Failed to Add Incident.", Log());
+        plaza.Publish("IncidentSystem", new { opcode = "MSG_INCIDENT_DELETE" }, "{\"uuid\":\"i404\"}");
+        Settle();
+        Assert.Single(journal);
+    }
+
+    [Fact]
+    public void RequestsCreatedOrDeletedTwice()
+    {
+        using var plaza = new Plaza();
+        var requests = RequestManager.Instance;
+        var create = new { opcode = "REQUEST_CREATE", uuID = "r1", visibleID = "1", upperText = "Помощь", lowerText = "", dateTime = "12:00", laneID = "" };
+        plaza.Publish("RequestEngine", create);
+        plaza.Publish("RequestEngine", create);
+        plaza.Publish("RequestEngine", new { opcode = "REQUEST_DELETE", uuID = "r1" });
+        plaza.Publish("RequestEngine", new { opcode = "REQUEST_DELETE", uuID = "r1" });
+        Until(() => File.Exists(Path.Combine(Root, "logs", "dispatcher_1.log")) && File.ReadAllText(Path.Combine(Root, "logs", "dispatcher_1.log")).Contains("Request with ID r1 doesn't exist. Failed to Delete Request."));
+        Assert.Contains("Request with ID r1 allready exists. Failed to Add Request.", File.ReadAllText(Path.Combine(Root, "logs", "dispatcher_1.log")));
+        Assert.Empty(requests.RequestJournal);
+        Assert.True(Field<GameObject>(requests, "NoRequestsText").activeSelf);
+        Assert.False(Field<GameObject>(requests, "Counter").activeSelf);
+    }
+
+    [Fact]
+    public void CameraListsOfAnotherLaneOrNone()
+    {
+        using var plaza = new Plaza();
+        plaza.Open("7.1.69.01");
+        var player = Field<VideoPlaceholderController>(plaza.Find<VideoManager>(), "LaneCardPlayer").GetComponent<UMP.UniversalMediaPlayer>();
+        const string cams = "[{\"url\":\"rtsp://cam-overview/live\",\"location\":\"overview\",\"topic\":\"c.7.n.1.p.69.l.02\"}]";
+        plaza.Publish("VideoSystem", new { opcode = "D_CAM_LIST" }, cams);
+        Settle();
+        Assert.False(player.IsPlaying);
+        plaza.Publish("VideoSystem", new { opcode = "D_CAM_LIST" }, cams.Replace("l.02", "l.01"));
+        Until(() => player.IsPlaying);
+        plaza.Publish("VideoSystem", new { opcode = "D_CAM_LIST" }, "[]");
+        Until(() => !player.IsPlaying);
+    }
 }
