@@ -40,18 +40,17 @@ namespace CymaticLabs.Unity3D.Amqp
         public AmqpReceivedMessage Message { get; internal set; }
     }
 
-    /// <summary>A server-named queue bound to an exchange with a routing key.</summary>
+    /// <summary>A server-named queue bound to an exchange with a routing key. The services declare their
+    /// exchanges, so the type is not needed to bind.</summary>
     public class AmqpExchangeSubscription
     {
         public string ExchangeName { get; }
-        public AmqpExchangeTypes ExchangeType { get; }
         public string RoutingKey { get; }
         public Action<AmqpExchangeReceivedMessage> Handler { get; }
 
         public AmqpExchangeSubscription(string exchangeName, AmqpExchangeTypes exchangeType, string routingKey, Action<AmqpExchangeReceivedMessage> handler)
         {
             ExchangeName = exchangeName;
-            ExchangeType = exchangeType;
             RoutingKey = routingKey;
             Handler = handler;
         }
@@ -97,10 +96,7 @@ namespace CymaticLabs.Unity3D.Amqp
         void Update()
         {
             while (received.TryDequeue(out var handle))
-            {
-                try { handle(); }
-                catch (Exception e) { Debug.Log(e); }
-            }
+                UnityEngine.Host.Guard(handle);
         }
 
         void OnApplicationQuit()

@@ -170,7 +170,6 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
     }
 
     public class Transform : Component, IEnumerable
@@ -191,9 +190,6 @@ namespace UnityEngine
             get => parent_ == null ? localPosition : parent_.position + localPosition;
             set => localPosition = parent_ == null ? value : value - parent_.position;
         }
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
-        public int GetSiblingIndex() => parent_.children.IndexOf(this);
         public void SetSiblingIndex(int index)
         {
             var list = parent_.children;
