@@ -272,7 +272,7 @@ public class JobTests
         plaza.Publish("RequestEngine", new { opcode = "REQUEST_DELETE", uuID = "r404" });
         var sent = plaza.Next(m => m.Service == "Log");
         Assert.Equal(("ERROR", "Request with ID r404 doesn't exist. Failed to Delete Request."), (Text(sent.Headers["status"]), sent.Body));
-        var file = File.ReadAllText(Path.Combine(Root, "logs", "dispatcher_1.log"));
+        var file = DispatcherLog();
         Assert.Contains("INFO Application UIManager.cs User button was clicked", file);
         Assert.Contains("ERROR Application Logger Request with ID r404 doesn't exist", file);
     }

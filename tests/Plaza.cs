@@ -140,6 +140,13 @@ public class Plaza : IDisposable
         return new StreamReader(file).ReadToEnd();
     }
 
+    /// <summary>What the Logger has written to its first file, as Config/LoggerConfig.xml says.</summary>
+    public static string DispatcherLog()
+    {
+        var file = Path.Combine(Root, "logs", "dispatcher_1.log");
+        return File.Exists(file) ? File.ReadAllText(file) : "";
+    }
+
     /// <summary>A copy of the repository's Config, changed by edit, for a scene that reads it; returns its dataPath.</summary>
     public static string Copy(System.Action<string> edit)
     {

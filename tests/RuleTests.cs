@@ -160,7 +160,7 @@ public class RuleTests
         var journal = DrivesManager.Instance.DrivesJournal["7.1.69.01"];
         Until(() => journal.Count == 1);
         Assert.Equal(("Наличные", ""), (Field<Text>(journal[0].UI, "lower_text_two_strings").text, Field<Text>(journal[0].UI, "uuid_drop_down").text));
-        Until(() => File.ReadAllText(Path.Combine(Root, "logs", "dispatcher_1.log")).Contains("There is no lane with ID 9.9.9.99 in Model. Failed to Add Drive."));
+        Until(() => DispatcherLog().Contains("There is no lane with ID 9.9.9.99 in Model. Failed to Add Drive."));
     }
 
     [Fact]
@@ -190,8 +190,8 @@ public class RuleTests
         plaza.Publish("RequestEngine", create);
         plaza.Publish("RequestEngine", new { opcode = "REQUEST_DELETE", uuID = "r1" });
         plaza.Publish("RequestEngine", new { opcode = "REQUEST_DELETE", uuID = "r1" });
-        Until(() => File.Exists(Path.Combine(Root, "logs", "dispatcher_1.log")) && File.ReadAllText(Path.Combine(Root, "logs", "dispatcher_1.log")).Contains("Request with ID r1 doesn't exist. Failed to Delete Request."));
-        Assert.Contains("Request with ID r1 allready exists. Failed to Add Request.", File.ReadAllText(Path.Combine(Root, "logs", "dispatcher_1.log")));
+        Until(() => DispatcherLog().Contains("Request with ID r1 doesn't exist. Failed to Delete Request."));
+        Assert.Contains("Request with ID r1 allready exists. Failed to Add Request.", DispatcherLog());
         Assert.Empty(requests.RequestJournal);
         Assert.True(Field<GameObject>(requests, "NoRequestsText").activeSelf);
         Assert.False(Field<GameObject>(requests, "Counter").activeSelf);
