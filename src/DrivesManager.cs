@@ -52,7 +52,8 @@ public class DrivesManager : MonoBehaviour
             DrivesJournal[pass.lane_id].RemoveAt(0);
         }
 
-        _ = pass.title[0];
+        if (pass.title.Length == 0)
+            pass.title = new string[] { "" };
 
         GameObject PassJournalItem = Instantiate(BacisDrivesPrefab, PageDrives.transform);
         PassJournalItem.transform.SetSiblingIndex(2);

@@ -476,9 +476,10 @@ public class JobTests
         string Pass(int n, string title, bool anomaly) => $"{{\"lane_id\":\"7.1.69.01\",\"uuid\":\"p{n}\",\"time\":\"12:0{n % 10}\",\"title\":[{title}],"
             + $"\"recognized_plate\":\"А00{n}АА\",\"claimed_class\":\"{n % 5}\",\"class_string\":\"Класс 2/3\",\"acquirer\":\"Банк\",\"payment_mean\":\"Карта\","
             + $"\"anomaly\":{(anomaly ? "true" : "false")},\"anomaly_reason\":\"Несовпадение класса\",\"transaction\":{{\"uuid\":\"t{n}\",\"recognized_plate\":\"А00{n}АА\"}}}}";
-        plaza.Publish("DrivesSystem", new { opcode = "MSG_PASSAGE_LIST" }, $"[{Pass(2, "\"OBU 1\",\"OBU 2\",\"OBU 3\"", true)},{Pass(1, "\"Проезд\"", false)}]");
+        plaza.Publish("DrivesSystem", new { opcode = "MSG_PASSAGE_LIST" }, $"[{Pass(3, "", false)},{Pass(2, "\"OBU 1\",\"OBU 2\",\"OBU 3\"", true)},{Pass(1, "\"Проезд\"", false)}]");
         var journal = DrivesManager.Instance.DrivesJournal["7.1.69.01"];
-        Until(() => journal.Count == 2);
+        Until(() => journal.Count == 3);
+        Assert.Equal("", Field<Text>(journal[2].UI, "upper_text_two_strings").text);
         var (two, three) = (journal[0].UI, journal[1].UI);
         Assert.True(Field<GameObject>(two, "two_strings_view").activeSelf);
         Assert.Equal(("Проезд", "Банк • Карта", "t1"), (Field<Text>(two, "upper_text_two_strings").text, Field<Text>(two, "lower_text_two_strings").text, Field<Text>(two, "uuid_drop_down").text));
