@@ -8,6 +8,7 @@ public class LaneConfig : MonoBehaviour
 
     private string ConfigPath;
     private PlazaConfigMessage[] Plazas;
+    private UIConfigMessage uiConfig;
 
     [SerializeField]
     private GameObject mainLanePrefab;
@@ -51,7 +52,7 @@ public class LaneConfig : MonoBehaviour
                 }
             }
         SortPVPArray();
-        string json = JsonHelper.ToJson(Plazas, true);
+        string json = JsonUtility.ToJson(uiConfig, true);
         string uiConfigPath = Path.Combine(Directory.GetParent(Application.dataPath).ToString(), "Config");
         ConfigPath = Path.Combine(uiConfigPath, "lane_config.json");
         File.WriteAllText(ConfigPath, json);
@@ -72,7 +73,7 @@ public class LaneConfig : MonoBehaviour
         if (File.Exists(ConfigPath))
         {
             string json = File.ReadAllText(ConfigPath);
-            UIConfigMessage uiConfig = JsonUtility.FromJson<UIConfigMessage>(json);
+            uiConfig = JsonUtility.FromJson<UIConfigMessage>(json);
 
             Plazas = uiConfig.plaza;
             SortPVPArray();
@@ -107,7 +108,7 @@ public class LaneConfig : MonoBehaviour
             
             float lengthOfLanes = deltaMiniLaneView * countOfLanes + widthOfMiniLane;
 
-            float deltaForPlaza = (widthOfMiniMap - lengthOfLanes) / (Plazas.Length - 1) / 2;
+            float deltaForPlaza = (widthOfMiniMap - lengthOfLanes) / System.Math.Max(Plazas.Length - 1, 1) / 2;
 
             float x0 = startPosForMiniView.x + deltaForPlaza / 2;
             foreach (PlazaConfigMessage plaza in Plazas)

@@ -1,4 +1,6 @@
 using System.IO;
+using System.Reflection;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -20,18 +22,27 @@ public class RuleTests
     public void LaneConfigOptions()
     {
         var png = new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10 };
-        using (var plaza = new Plaza(Copy(dir =>
+        var dataPath = Copy(dir =>
         {
-            File.WriteAllText(Path.Combine(dir, "lane_config.json"), File.ReadAllText(Path.Combine(dir, "lane_config.json"))
-                .Replace("\"vehicle_classification_model\": 1", "\"vehicle_classification_model\": 2"));
+            var config = JsonNode.Parse(File.ReadAllText(Path.Combine(dir, "lane_config.json")));
+            config["lanecard"]["vehicle_classification_model"] = 2;
+            config["plaza"].AsArray().RemoveAt(1);
+            File.WriteAllText(Path.Combine(dir, "lane_config.json"), config.ToJsonString());
             File.WriteAllBytes(Path.Combine(dir, "main_view_back.png"), png);
-        }), wait: false))
+        });
+        using (var plaza = new Plaza(dataPath, wait: false))
         {
             Frames(2);
             var background = Field<RawImage>(plaza.Find<LaneConfig>(), "backgroundImage");
             Assert.Equal(png, ((Texture2D)background.texture).bytes);
             Assert.True(Field<JournalElement>(TransactionManager.Instance, "PayClass_JE_2").gameObject.activeSelf);
             Assert.False(Field<GameObject>(TransactionManager.Instance, "RecognisedClass").activeSelf);
+            // One plaza alone still spreads its lanes over the mini-map.
+            Assert.All(Field<GameObject>(plaza.Find<LaneConfig>(), "miniMapPlace").GetComponentsInChildren<LaneMiniView>(), v => Assert.True(float.IsFinite(v.transform.localPosition.x)));
+            // The editor's DoConfig writes the whole config back, so the next start reads it.
+            typeof(LaneConfig).GetMethod("WriteConfig", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(plaza.Find<LaneConfig>(), null);
+            var written = JsonUtility.FromJson<UIConfigMessage>(File.ReadAllText(Path.Combine(Path.GetDirectoryName(dataPath), "Config", "lane_config.json")));
+            Assert.Equal((2, 3), (written.lanecard.vehicle_classification_model, written.plaza[0].lanes.Length));
         }
         using (new Plaza(Copy(dir => File.Delete(Path.Combine(dir, "lane_config.json"))), wait: false))
         {
