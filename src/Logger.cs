@@ -224,15 +224,14 @@ public class Logger : MonoBehaviour
         {
             counter++;
             CurrentFileName = PathToLogFile + counter + ".log";
-            // Past the last file, it goes back to file 1 and deletes it so it starts empty; with
-            // MaxLogFiles 3 the order is 1, 2, 3, 1.
+            // Past the last file, it goes back to file 1; with MaxLogFiles 3 the order is 1, 2, 3, 1.
+            // The file it rolls to holds the oldest lines, so it is deleted and starts empty.
             if (counter == MaxLogFiles + 1)
             {
                 CurrentFileName = PathToLogFile + 1 + ".log";
                 counter = 1;
-
-                File.Delete(CurrentFileName);
             }
+            File.Delete(CurrentFileName);
             // Recurses, so the new file is itself created if missing and size-checked.
             return GetFileName(CurrentFileName);
         }

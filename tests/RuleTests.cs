@@ -66,6 +66,9 @@ public class RuleTests
         Assert.EndsWith("INFO Application Logger second" + System.Environment.NewLine, Read(2));
         Assert.DoesNotContain("first", Read(1));
         Assert.EndsWith("INFO Application Logger third" + System.Environment.NewLine, Read(1));
+        Logger.LogInfo("fourth");
+        Assert.Contains("fourth", Read(2));
+        Assert.DoesNotContain("second", Read(2));
     }
 
     [Fact]
