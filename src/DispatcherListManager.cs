@@ -101,7 +101,7 @@ public class DispatcherListManager: MonoBehaviour
             if (!string.IsNullOrWhiteSpace(d.name))
             {
 
-                string[] Spliter = d.name.Trim().Split(' ');
+                string[] Spliter = d.name.Trim().Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 IcoTxt += Spliter[0].Substring(0, 1);
                 if (Spliter.Length >= 2)
                 {

@@ -140,6 +140,7 @@ public class JobTests
         Frames(1);
         var elements = list.JobListJournal.Select(j => j.obj.GetComponent<UIJobListElement>()).ToArray();
         Assert.Equal(("ИИ", "Иван Иванов"), (Field<Text>(elements[0], "imageText").text, Field<Text>(elements[0], "upperText").text));
+        Assert.Equal("ПП", Field<Text>(elements[1], "imageText").text);
         Assert.Equal(new[] { false, true }, elements.Select(e => Field<GameObject>(e, "onDutyStatus").activeSelf));
 
         Click(elements[0].GetComponent<Button>());

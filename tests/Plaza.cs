@@ -119,7 +119,7 @@ public class Plaza : IDisposable
     }
 
     public const string Dispatchers = "[{\"login\":\"ivanov\",\"name\":\"Иван Иванов\",\"title\":\"Диспетчер\",\"user_id\":\"u1\",\"active\":false},"
-        + "{\"login\":\"petrov\",\"name\":\"Пётр\",\"title\":\"Старший\",\"user_id\":\"u2\",\"active\":true}]";
+        + "{\"login\":\"petrov\",\"name\":\"Пётр  Петров\",\"title\":\"Старший\",\"user_id\":\"u2\",\"active\":true}]";
 
     /// <summary>A scenario the WorkFlowEngine creates for the open lane.</summary>
     public ScenarioElement Scenario(string uuID, string name, int order)
