@@ -33,15 +33,14 @@ public class UIIncidentElement : MonoBehaviour
         if (incidentData.source.Length > 45)
         {
             upperText.text = incidentData.source.Substring(0,45) + "...";
-            innerText.text = incidentData.message.Length > 45
-                ? incidentData.message.Substring(0, 45) + "..."
-                : incidentData.message;
         }
         else
         {
             upperText.text = incidentData.source;
-            innerText.text = incidentData.message;
         }
+        innerText.text = incidentData.message.Length > 45
+            ? incidentData.message.Substring(0, 45) + "..."
+            : incidentData.message;
         
         string dateTXT = DateTime.Parse(incidentData.dt).ToShortDateString();
         dateTime.text = dateTXT.Remove(dateTXT.Length - 5) +" " +  DateTime.Parse(incidentData.dt).ToShortTimeString();
@@ -51,7 +50,8 @@ public class UIIncidentElement : MonoBehaviour
             try
             {
                 Icon.gameObject.SetActive(true);
-                texIcon = new Texture2D(24, 24); 
+                if (texIcon == null)
+                    texIcon = new Texture2D(24, 24);
                 texIcon.LoadImage(Convert.FromBase64String(incidentData.icon));
                 Icon.texture = texIcon;
             }
