@@ -88,7 +88,7 @@ public class UIPassElement : MonoBehaviour
         grnz_two_strings.text = grnz;
         if (anomaly)
         {
-            upper_text_two_strings.color = new Color(208, 0, 0, 255);
+            upper_text_two_strings.color = new Color32(208, 0, 0, 255);
         }
 
         time_drop_down.text = time;
