@@ -147,7 +147,7 @@ public class JournalCoroutines : MonoBehaviour
     {
         while (tr.anchoredPosition != new Vector2(0f, end))
         {
-            if (tr.anchoredPosition.y < end + step + 1f)
+            if (tr.anchoredPosition.y < end - step + 1f)
                 tr.anchoredPosition += new Vector2(0f, step);
             else
                 tr.anchoredPosition = new Vector2(0f, end);
