@@ -14,6 +14,7 @@ public class JournalElement : MonoBehaviour
     public bool isExpandable;
     public float begin;
     public float end;
+    private Coroutine openClose;
     #endregion
 
     #region UnityMethods
@@ -29,7 +30,12 @@ public class JournalElement : MonoBehaviour
     public void OnClickBtn()
     {
         if (isExpandable)
-            StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(this, begin, end, step));
+        {
+            // A click during the animation restarts it from where it is, so the state is toggled once.
+            if (openClose != null)
+                StopCoroutine(openClose);
+            openClose = StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(this, begin, end, step));
+        }
     }
 
     public void SetExpanded(bool isExpanded)
