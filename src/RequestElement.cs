@@ -10,7 +10,7 @@ public class RequestElement
     private string upperText;
     private string lowerText;
     private string dateTime;
-    private string laneID;
+    public string laneID;
 
     public RequestElement(GameObject _obj, string _uuID, string _visibleID, string _upperText, string _lowerText, string _dateTime, string laneID)
     {

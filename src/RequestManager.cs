@@ -52,7 +52,7 @@ public class RequestManager : MonoBehaviour
             Logger.LogError("Request with ID " + uuID + " doesn't exist. Failed to Update Request.");
             return;
         }
-        req.SetRequestData(uuID, newVisibleIDText, newUpperText, newLowerText, newDateTime, "");
+        req.SetRequestData(uuID, newVisibleIDText, newUpperText, newLowerText, newDateTime, req.laneID);
     }
 
     public void DeleteRequestElement(string uuID)

@@ -507,11 +507,10 @@ public class JobTests
         Assert.Equal((true, "1"), (Field<GameObject>(requests, "Counter").activeSelf, Field<Text>(requests, "CounterText").text));
         Assert.False(Field<GameObject>(requests, "NoRequestsText").activeSelf);
         var ui = requests.RequestJournal[0].UI;
-        Frames(1);
-        Click(ui.GetComponent<Button>());
-        Assert.Equal("7.1.69.02", UIManager.Instance.CurrentLane);
         plaza.Publish("RequestEngine", new { opcode = "REQUEST_UPDATE", uuID = "r1", visibleID = "17", upperText = "Срочно", lowerText = "Полоса 2", dateTime = "12:01" });
         Until(() => Field<Text>(ui, "upperText").text == "Срочно");
+        Click(ui.GetComponent<Button>());
+        Assert.Equal("7.1.69.02", UIManager.Instance.CurrentLane);
         Click(Field<Button>(ui, "AcceptRequestButton"));
         Assert.Empty(requests.RequestJournal);
         Assert.False(Field<GameObject>(requests, "Counter").activeSelf);
