@@ -1120,7 +1120,7 @@ public class MessageController : MonoBehaviour
     /// <param name="uuID"></param>
     public void AcceptRequest(string uuID)
     {
-        var headers = new Dictionary<string, object>() { { "opcode", "REQUEST_ACCEPT" }, { "uuID", UnityEngine.Random.Range(0, 1000).ToString() }};
+        var headers = new Dictionary<string, object>() { { "opcode", "REQUEST_ACCEPT" }, { "uuID", uuID }};
         var props = new AMQPProps(headers, "12456", 1, "10000");
 
         try

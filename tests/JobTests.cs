@@ -514,7 +514,7 @@ public class JobTests
         Click(Field<Button>(ui, "AcceptRequestButton"));
         Assert.Empty(requests.RequestJournal);
         Assert.False(Field<GameObject>(requests, "Counter").activeSelf);
-        plaza.Next("REQUEST_ACCEPT");
+        Assert.Equal("r1", Text(plaza.Next("REQUEST_ACCEPT")["uuID"]));
 
         plaza.Publish("RequestEngine", new { opcode = "SET_PIC", laneID = "7.1.69.01", pic = "SET_CLOCK_ON" });
         var lane = plaza.Lane("7.1.69.01");
