@@ -1015,9 +1015,12 @@ public class TransactionManager : MonoBehaviour
                         PayClass_icon.sprite = PayClass_class1_cyan_2;
                         PayClass_class1_image_2.sprite = PayClass_class1_cyan;
                     }
-                    // для постклассификатора
-                    PayClass_icon.sprite = CarClassIcon_1;
-                    PayClass_class1_image.sprite = PayClass_class1_cyan;
+                    else
+                    {
+                        // для постклассификатора
+                        PayClass_icon.sprite = CarClassIcon_1;
+                        PayClass_class1_image.sprite = PayClass_class1_cyan;
+                    }
                     break;
                 }
 
@@ -1029,9 +1032,12 @@ public class TransactionManager : MonoBehaviour
                         PayClass_icon.sprite = PayClass_class2_cyan_2;
                         PayClass_class2_image_2.sprite = PayClass_class2_cyan;
                     }
-                    // для постклассификатора
-                    PayClass_icon.sprite = CarClassIcon_2;
-                    PayClass_class2_image.sprite = PayClass_class2_cyan;
+                    else
+                    {
+                        // для постклассификатора
+                        PayClass_icon.sprite = CarClassIcon_2;
+                        PayClass_class2_image.sprite = PayClass_class2_cyan;
+                    }
                     break;
                 }
 

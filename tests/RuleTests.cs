@@ -43,6 +43,12 @@ public class RuleTests
             typeof(LaneConfig).GetMethod("WriteConfig", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(plaza.Find<LaneConfig>(), null);
             var written = JsonUtility.FromJson<UIConfigMessage>(File.ReadAllText(Path.Combine(Path.GetDirectoryName(dataPath), "Config", "lane_config.json")));
             Assert.Equal((2, 3), (written.lanecard.vehicle_classification_model, written.plaza[0].lanes.Length));
+            // Model 2 shows its own class icon.
+            Until(() => Field<bool>(MessageController.Instance, "isRMQConnected"));
+            plaza.Open("7.1.69.01");
+            plaza.Publish("WorkFlowEngine", JobTests.Transaction("CASH", System.DateTime.Now, ""));
+            Until(() => Field<GameObject>(TransactionManager.Instance, "TransactionFields").activeSelf);
+            Assert.Same(Field<Sprite>(TransactionManager.Instance, "PayClass_class2_cyan_2"), Field<Image>(TransactionManager.Instance, "PayClass_icon").sprite);
         }
         using (new Plaza(Copy(dir => File.Delete(Path.Combine(dir, "lane_config.json"))), wait: false))
         {
