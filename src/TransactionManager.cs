@@ -875,6 +875,7 @@ public class TransactionManager : MonoBehaviour
         GRNZ_JE.CloseHard();
         GRNZ_button_return.gameObject.SetActive(false);
         GRNZ_IsChanged = false;
+        GRNZ_Changed = "";
         UpdateReleaseTSButton();
     }
 
@@ -1167,24 +1168,27 @@ public class TransactionManager : MonoBehaviour
     {
         TransactionDict[laneID].errorMsgScenario = "";
 
-        ErrorMsgScenarioField.SetActive(false);
-        ErrorMsgField.SetActive(false);
-
         if (UIManager.Instance.CurrentLane == laneID)
         {
+            ErrorMsgScenarioField.SetActive(false);
+            ErrorMsgField.SetActive(false);
+
             Transaction tr = TransactionDict[laneID];
-            PayClass_upperText.text = PAYCLASS_TEXT + PayClass_Changed;
-            tr.pre_class = PayClass_Changed;
+            if (PayClass_IsChanged)
+            {
+                PayClass_upperText.text = PAYCLASS_TEXT + PayClass_Changed;
+                tr.v_class = PayClass_Changed;
+            }
             if (GRNZ_Changed != string.Empty)
             {
                 GRNZ_upperText.text = GRNZ_TEXT + GRNZ_Changed;
+                tr.grnz = GRNZ_Changed;
             }
-            tr.grnz = GRNZ_Changed;
             if (TransponderNumber_Changed != string.Empty)
             {
                 TransponderNumber_upperText.text = TRANSPONDER_NUMBER_TEMPLATE_TEXT + TransponderNumber_Changed;
+                tr.pan = TransponderNumber_Changed;
             }
-            tr.pan = TransponderNumber_Changed;
             SetTransactionDefault();
         }
     }

@@ -428,6 +428,10 @@ public class JobTests
         Done("sp");
         Until(() => !tm.ErrorMsgScenarioField.activeSelf);
         Assert.Equal("Номер транспондера: 556677", Field<Text>(tm, "TransponderNumber_upperText").text);
+        // The plate and the class were not overridden: they keep their values.
+        var tr = tm.TransactionDict["7.1.69.01"];
+        Assert.Equal(("А001АА77", "2", "2", "556677"), (tr.grnz, tr.pre_class, tr.v_class, tr.pan));
+        Assert.Equal(("Гос. регистрационный знак (ГРНЗ): А001АА77", "Класс ТС на оплате: 2"), (Field<Text>(tm, "GRNZ_upperText").text, Field<Text>(tm, "PayClass_upperText").text));
 
         Click(Field<GameObject>(tm, "DeleteTSButton").GetComponent<Button>());
         var delete = plaza.Next(m => Plaza.Text(m.Headers["opcode"]) == "SCENARIO_RUN");
