@@ -540,7 +540,7 @@ public class TransactionManager : MonoBehaviour
             TransactionDict[lane_id].grnz = TRANSPONDER_NUMBER_UNDEFINED_TEXT;
         else if (_grnz != string.Empty)
             TransactionDict[lane_id].grnz = _grnz;
-        if (_pan == string.Empty)
+        if (isTSChanged && _pan == string.Empty)
             TransactionDict[lane_id].pan = TRANSPONDER_NUMBER_UNDEFINED_TEXT;
         else if (_pan != string.Empty)
             TransactionDict[lane_id].pan = _pan;
@@ -712,7 +712,8 @@ public class TransactionManager : MonoBehaviour
                 {
                     item.Value.time_on_lane = "";
                     TimeSpan ts = DateTime.Now.Subtract(DateTime.Parse(item.Value.start_payment_dt)); 
-                    if (ts.Minutes != 0) item.Value.time_on_lane = ts.Minutes.ToString() + " мин ";
+                    if ((int)ts.TotalHours != 0) item.Value.time_on_lane = ((int)ts.TotalHours).ToString() + " ч ";
+                    if (ts.Minutes != 0) item.Value.time_on_lane += ts.Minutes.ToString() + " мин ";
                     item.Value.time_on_lane += ts.Seconds.ToString() + " сек";
 
                     if (item.Key == UIManager.Instance.CurrentLane)
