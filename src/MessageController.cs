@@ -369,15 +369,16 @@ public class MessageController : MonoBehaviour
             try {
                 AmqpClient.Subscribe(new AmqpQueueSubscription(In_Tmp_Queue_Name, false, MessageHandlerDW));
             }
-            catch (Exception e) { return; }
+            catch (Exception e) { OnConnectToRMQFailed(e); return; }
         }
-        catch (Exception e) { return; }
+        catch (Exception e) { OnConnectToRMQFailed(e); return; }
         try
         {
             AmqpClient.Subscribe(new AmqpExchangeSubscription(VideoSystem_ResponceExchangeName, VideoSystem_ResponceExchangeType, VideoSystem_ResponceExchangeRoutingKey, MessageHandlerVideoSystem));
         }
         catch (Exception e)
         {
+            OnConnectToRMQFailed(e);
             return;
         }
 
@@ -387,6 +388,7 @@ public class MessageController : MonoBehaviour
         }
         catch (Exception e)
         {
+            OnConnectToRMQFailed(e);
             return;
         }
          
@@ -396,6 +398,7 @@ public class MessageController : MonoBehaviour
         }
         catch (Exception e)
         {
+            OnConnectToRMQFailed(e);
             return;
         }
 
@@ -405,6 +408,7 @@ public class MessageController : MonoBehaviour
         }
         catch (Exception e)
         {
+            OnConnectToRMQFailed(e);
             return;
         }
 
@@ -412,14 +416,24 @@ public class MessageController : MonoBehaviour
         {
             AmqpClient.Subscribe(new AmqpExchangeSubscription(WorkFlowEngine_ResponceExchangeName, WorkFlowEngine_ResponceExchangeType, WorkFlowEngine_ResponceExchangeRoutingKey, MessageHandlerWorkFlowEngine));
         }
-        catch (Exception e) { return;  }
+        catch (Exception e) { OnConnectToRMQFailed(e); return; }
         try
         {
             AmqpClient.Subscribe(new AmqpExchangeSubscription(LoginEngine_ResponceExchangeName, LoginEngine_ResponceExchangeType, LoginEngine_ResponceExchangeRoutingKey, MessageHandlerLoginEngine));
         }
-        catch (Exception e) { return; }
+        catch (Exception e) { OnConnectToRMQFailed(e); return; }
         isRMQConnected = true;
 
+    }
+
+    /// <summary>
+    /// Подписки не выполнены: пишем ошибку и разрываем соединение, чтобы следующая попытка
+    /// подписалась заново на новом соединении, без повторных подписок
+    /// </summary>
+    private void OnConnectToRMQFailed(Exception e)
+    {
+        NLog.Logger.Error(e, "Unable to subscribe to RMQ");
+        AmqpClient.Instance.DisconnectFromHost();
     }
 
 

@@ -136,7 +136,9 @@ public class Plaza : IDisposable
     /// <summary>What NLog has written, as Config/NLog.xml says.</summary>
     public static string Log()
     {
-        using var file = new FileStream(Path.Combine(AppContext.BaseDirectory, "logs", "client.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+        var path = Path.Combine(AppContext.BaseDirectory, "logs", "client.log");
+        if (!File.Exists(path)) return "";
+        using var file = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
         return new StreamReader(file).ReadToEnd();
     }
 

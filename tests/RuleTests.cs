@@ -19,6 +19,22 @@ public class RuleTests
     }
 
     [Fact]
+    public void SubscriptionsLeftHalfMadeAreDroppedAndMadeAgainOnce()
+    {
+        var late = "loginengine." + System.Guid.NewGuid();
+        var dataPath = Copy(dir => File.WriteAllText(Path.Combine(dir, "MicroserviceExchangeConfig.xml"), File.ReadAllText(Path.Combine(dir, "MicroserviceExchangeConfig.xml"))
+            .Replace(">loginengine.responce</ResponceExchangeName>", ">" + late + "</ResponceExchangeName>")));
+        using var plaza = new Plaza(dataPath, wait: false);
+        Until(() => Log().Contains("ERROR Unable to subscribe to RMQ") && Log().Contains(late));
+        plaza.Listen("LoginEngine", late);
+        Until(() => Field<bool>(MessageController.Instance, "isRMQConnected"), 15);
+        plaza.Publish("RequestEngine", new { opcode = "REQUEST_CREATE", uuID = "r1", visibleID = "1", upperText = "", lowerText = "", dateTime = "", laneID = "" });
+        Until(() => RequestManager.Instance.RequestJournal.Count == 1);
+        Settle();
+        Assert.DoesNotContain("allready exists", File.ReadAllText(Path.Combine(Path.GetDirectoryName(dataPath), "logs", "dispatcher_1.log")));
+    }
+
+    [Fact]
     public void LaneConfigOptions()
     {
         var png = new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10 };
