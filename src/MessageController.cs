@@ -562,7 +562,7 @@ public class MessageController : MonoBehaviour
         }
         catch (Exception e)
         {
-            NLog.Logger.Error(e, "Problem occured while parsing message from DW with opcode " + ToUTF8(received.Message.Properties.Headers["opcode"]) + " lane id = " + ToUTF8(received.Message.Properties.Headers["lane_id"]));
+            NLog.Logger.Error(e, "Problem occured while parsing message from DW with opcode " + HeaderText(headers, "opcode") + " lane id = " + HeaderText(headers, "lane_id"));
         }
     }
 
@@ -589,7 +589,7 @@ public class MessageController : MonoBehaviour
         }
         catch (Exception e)
         {
-            NLog.Logger.Error(e, "Problem occured while parsing message from VideoSystem with opcode " + ToUTF8(received.Message.Properties.Headers["opcode"]));
+            NLog.Logger.Error(e, "Problem occured while parsing message from VideoSystem with opcode " + HeaderText(headers, "opcode"));
         }
     }
 
@@ -627,7 +627,7 @@ public class MessageController : MonoBehaviour
         }
         catch (Exception e)
         {
-            NLog.Logger.Error(e, "Problem occured while parsing message from Incident System with opcode " + ToUTF8(received.Message.Properties.Headers["opcode"]));
+            NLog.Logger.Error(e, "Problem occured while parsing message from Incident System with opcode " + HeaderText(headers, "opcode"));
         }
     }
 
@@ -654,14 +654,14 @@ public class MessageController : MonoBehaviour
                         {
                             DrivesManager.Instance.AddDrivesElement(data);
                         }
-                        catch (Exception e) { continue; }
+                        catch (Exception e) { NLog.Logger.Error(e, "Failed to add passage"); continue; }
                     }
                     break;
             }
         }
         catch (Exception e)
         {
-            NLog.Logger.Error(e, "Problem occured while parsing message from Passages System with opcode " + ToUTF8(received.Message.Properties.Headers["opcode"]));
+            NLog.Logger.Error(e, "Problem occured while parsing message from Passages System with opcode " + HeaderText(headers, "opcode"));
             return;
         }
     }
@@ -778,7 +778,9 @@ public class MessageController : MonoBehaviour
             }
         }
         catch (Exception e)
-        { }
+        {
+            NLog.Logger.Error(e, "Problem occured while parsing message from WorkFlow Engine with opcode " + HeaderText(headers, "opcode"));
+        }
     }
 
     /// <summary>
@@ -837,7 +839,7 @@ public class MessageController : MonoBehaviour
         }
         catch (Exception e)
         {
-            NLog.Logger.Error(e, "Problem occured while parsing message from Login System with opcode " + ToUTF8(received.Message.Properties.Headers["opcode"]));
+            NLog.Logger.Error(e, "Problem occured while parsing message from Login System with opcode " + HeaderText(headers, "opcode"));
         }
     }
 
@@ -870,7 +872,7 @@ public class MessageController : MonoBehaviour
         }
         catch (Exception e)
         {
-            NLog.Logger.Error(e, "Problem occured while parsing message from Request System with opcode " + ToUTF8(received.Message.Properties.Headers["opcode"]));
+            NLog.Logger.Error(e, "Problem occured while parsing message from Request System with opcode " + HeaderText(headers, "opcode"));
         }
     }
 
@@ -1271,6 +1273,14 @@ public class MessageController : MonoBehaviour
     private string ToUTF8(object text)
     {
         return Encoding.UTF8.GetString((byte[])text);
+    }
+
+    /// <summary>
+    /// Значение заголовка строкой, пустая строка если заголовка нет
+    /// </summary>
+    private string HeaderText(IDictionary<string, object> headers, string key)
+    {
+        return headers.TryGetValue(key, out object value) ? ToUTF8(value) : "";
     }
 
     private string In_Tmp_Headers_Exch_Name = "in_aurora_headers_exch";

@@ -75,6 +75,9 @@ public class JobTests
         Assert.Equal(State.COLOR_MOD_MANUAL, card.color);
         plaza.Publish("DW", new { opcode = "EV_L2_LANE_EXT", lane_id = "7.1.69.01", extended = false });
         Until(() => !lane.OverSizeElements.activeSelf);
+        var logged = Log().Length;
+        plaza.Publish("DW", new { opcode = "EV_L2_QUEUE_SIZE", size = "9" });
+        Until(() => Log().Substring(logged).Contains("ERROR Problem occured while parsing message from DW with opcode EV_L2_QUEUE_SIZE lane id =  "));
         plaza.Publish("DW", new { opcode = "EV_L2_QUEUE_SIZE", lane_id = "7.1.69.01", size = "4" });
         Until(() => UIManager.Instance.QueueSize.text == "4");
         plaza.Publish("DW", new { opcode = "EV_L2_QUEUE_STATE", lane_id = "7.1.69.01", index = "0", op = "deleted", size = "3" });
