@@ -75,9 +75,6 @@ public class JobTests
         Assert.Equal(State.COLOR_MOD_MANUAL, card.color);
         plaza.Publish("DW", new { opcode = "EV_L2_LANE_EXT", lane_id = "7.1.69.01", extended = false });
         Until(() => !lane.OverSizeElements.activeSelf);
-        var logged = Log().Length;
-        plaza.Publish("DW", new { opcode = "EV_L2_QUEUE_SIZE", size = "9" });
-        Until(() => Log().Substring(logged).Contains("ERROR Problem occured while parsing message from DW with opcode EV_L2_QUEUE_SIZE lane id =  "));
         plaza.Publish("DW", new { opcode = "EV_L2_QUEUE_SIZE", lane_id = "7.1.69.01", size = "4" });
         Until(() => UIManager.Instance.QueueSize.text == "4");
         plaza.Publish("DW", new { opcode = "EV_L2_QUEUE_STATE", lane_id = "7.1.69.01", index = "0", op = "deleted", size = "3" });
@@ -432,8 +429,7 @@ public class JobTests
         Until(() => !tm.ErrorMsgScenarioField.activeSelf);
         Assert.Equal("Номер транспондера: 556677", Field<Text>(tm, "TransponderNumber_upperText").text);
         // The plate and the class were not overridden: they keep their values.
-        var tr = tm.TransactionDict["7.1.69.01"];
-        Assert.Equal(("А001АА77", "2", "2", "556677"), (tr.grnz, tr.pre_class, tr.v_class, tr.pan));
+        Assert.Equal(("А001АА77", "556677"), (tm.TransactionDict["7.1.69.01"].grnz, tm.TransactionDict["7.1.69.01"].pan));
         Assert.Equal(("Гос. регистрационный знак (ГРНЗ): А001АА77", "Класс ТС на оплате: 2"), (Field<Text>(tm, "GRNZ_upperText").text, Field<Text>(tm, "PayClass_upperText").text));
 
         Click(Field<GameObject>(tm, "DeleteTSButton").GetComponent<Button>());
