@@ -428,7 +428,7 @@ public class JobTests
         Done("sp");
         Until(() => !tm.ErrorMsgScenarioField.activeSelf);
         Assert.Equal("Номер транспондера: 556677", Field<Text>(tm, "TransponderNumber_upperText").text);
-        // The plate and the class were not overridden: they keep their values.
+        // The plate and the class were not overridden and keep their values; the transponder takes its new one.
         Assert.Equal(("А001АА77", "556677"), (tm.TransactionDict["7.1.69.01"].grnz, tm.TransactionDict["7.1.69.01"].pan));
         Assert.Equal(("Гос. регистрационный знак (ГРНЗ): А001АА77", "Класс ТС на оплате: 2"), (Field<Text>(tm, "GRNZ_upperText").text, Field<Text>(tm, "PayClass_upperText").text));
 
