@@ -34,24 +34,24 @@ public static class State
 
     #region colors
 
-    public static Color COLOR_GRAY = (Color)new Color32(189, 189, 189, 255);
+    public static Color COLOR_GRAY = new Color32(189, 189, 189, 255);
 
-    public static Color COLOR_BLACK = (Color)new Color32(67, 79, 84, 255);
+    public static Color COLOR_BLACK = new Color32(67, 79, 84, 255);
 
 
-    public static Color COLOR_CYAN = (Color)new Color32(32, 196, 217, 255);
+    public static Color COLOR_CYAN = new Color32(32, 196, 217, 255);
 
-    public static Color COLOR_MOD_AUTO = (Color)new Color32(255, 235, 59, 255);
+    public static Color COLOR_MOD_AUTO = new Color32(255, 235, 59, 255);
 
-    public static Color COLOR_MOD_MANUAL = (Color)new Color32(255, 152, 0, 255);
+    public static Color COLOR_MOD_MANUAL = new Color32(255, 152, 0, 255);
 
-    public static Color COLOR_MOD_FAST = (Color)new Color32(67, 160, 71, 255);
+    public static Color COLOR_MOD_FAST = new Color32(67, 160, 71, 255);
 
-    public static Color COLOR_MOD_CLOSED = (Color)new Color32(77, 77, 77, 255);
+    public static Color COLOR_MOD_CLOSED = new Color32(77, 77, 77, 255);
 
-    public static Color COLOR_MOD_CLEAN_UP = (Color)new Color32(32, 196, 217, 255);
+    public static Color COLOR_MOD_CLEAN_UP = new Color32(32, 196, 217, 255);
 
-    public static Color COLOR_MOD_NONE = (Color)new Color32(77, 77, 77, 255);
+    public static Color COLOR_MOD_NONE = new Color32(77, 77, 77, 255);
 
     #endregion colors
 
