@@ -15,7 +15,7 @@ public class JournalCoroutines : MonoBehaviour
         Instance = this;
     }
 
-    public IEnumerator OpenCloseJournalElement(JournalElement je, float begin = 40f, float end = 100f, int step = 7)
+    public IEnumerator OpenCloseJournalElement(JournalElement je, float begin = State.JOURNAL_ELEMENT_NOT_EXPANDED, float end = State.JOURNAL_ELEMENT_OPENED, int step = 7)
     {
         if (!je.isOpen)
         {
@@ -53,7 +53,7 @@ public class JournalCoroutines : MonoBehaviour
             je.dropDownPanel.SetActive(je.isOpen);
     }
 
-    public IEnumerator DeleteJournalElement(JournalElement je, float begin = 40f , int step = 5)
+    public IEnumerator DeleteJournalElement(JournalElement je, float begin = State.JOURNAL_ELEMENT_NOT_EXPANDED, int step = 5)
     {
         float end = 0f;
         je.fillingImage.gameObject.SetActive(true);

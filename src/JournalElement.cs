@@ -41,9 +41,9 @@ public class JournalElement : MonoBehaviour
     public void SetExpanded(bool isExpanded)
     {
         if (isExpanded)
-            begin = 60f;
+            begin = State.JOURNAL_ELEMENT_EXPANDED;
         else
-            begin = 40f;
+            begin = State.JOURNAL_ELEMENT_NOT_EXPANDED;
     }
 
     public void CloseHard()

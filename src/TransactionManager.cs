@@ -735,9 +735,9 @@ public class TransactionManager : MonoBehaviour
     {
         if (!PayClass_JE.isOpen)
         {
-            if (GRNZ_JE.isOpen) StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(GRNZ_JE, 40f, 100f, 7));
-            if (TransponderNumber_JE.isOpen) StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(TransponderNumber_JE, 40f, 100f, 7));
-            if (Cathegory_JE.isOpen) StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(Cathegory_JE, 40f, 100f, 7));
+            if (GRNZ_JE.isOpen) StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(GRNZ_JE, State.JOURNAL_ELEMENT_NOT_EXPANDED, State.JOURNAL_ELEMENT_OPENED, 7));
+            if (TransponderNumber_JE.isOpen) StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(TransponderNumber_JE, State.JOURNAL_ELEMENT_NOT_EXPANDED, State.JOURNAL_ELEMENT_OPENED, 7));
+            if (Cathegory_JE.isOpen) StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(Cathegory_JE, State.JOURNAL_ELEMENT_NOT_EXPANDED, State.JOURNAL_ELEMENT_OPENED, 7));
         }
     }
 
@@ -747,7 +747,7 @@ public class TransactionManager : MonoBehaviour
     public void OnClickChangePayClassTypeButton()
     {
         PayClass_JE.SetExpanded(true);
-        StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(PayClass_JE, 60f, 100f, 7));
+        StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(PayClass_JE, State.JOURNAL_ELEMENT_EXPANDED, State.JOURNAL_ELEMENT_OPENED, 7));
         PayClass_upperText.color = State.COLOR_GRAY;
         SetTextCrossed(PayClass_upperText);
         PayClass_lowerText.text = "Класс переопределен: " + PayClass_Changed;
@@ -782,9 +782,9 @@ public class TransactionManager : MonoBehaviour
     {
         if (!Cathegory_JE.isOpen)
         {
-            if (GRNZ_JE.isOpen) StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(GRNZ_JE, 40f, 100f, 7));
-            if (TransponderNumber_JE.isOpen) StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(TransponderNumber_JE, 40f, 100f, 7));
-            if (PayClass_JE.isOpen) StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(PayClass_JE, 40f, 100f, 7));
+            if (GRNZ_JE.isOpen) StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(GRNZ_JE, State.JOURNAL_ELEMENT_NOT_EXPANDED, State.JOURNAL_ELEMENT_OPENED, 7));
+            if (TransponderNumber_JE.isOpen) StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(TransponderNumber_JE, State.JOURNAL_ELEMENT_NOT_EXPANDED, State.JOURNAL_ELEMENT_OPENED, 7));
+            if (PayClass_JE.isOpen) StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(PayClass_JE, State.JOURNAL_ELEMENT_NOT_EXPANDED, State.JOURNAL_ELEMENT_OPENED, 7));
         }
     }
     /// <summary>
@@ -794,7 +794,7 @@ public class TransactionManager : MonoBehaviour
     /// <param name="number">льгота</param>
     public void OnClickChangeCathegoryButton(int number)
     {
-        StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(Cathegory_JE, 40f, 100f, 7));
+        StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(Cathegory_JE, State.JOURNAL_ELEMENT_NOT_EXPANDED, State.JOURNAL_ELEMENT_OPENED, 7));
         Cathegory_upperText.color = State.COLOR_CYAN;
         Cathegory_upperText.text = "разрешен";
         Cathegory_Changed = number;
@@ -827,9 +827,9 @@ public class TransactionManager : MonoBehaviour
     {
         if (!GRNZ_JE.isOpen)
         {
-            if (PayClass_JE.isOpen) StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(PayClass_JE, 40f, 100f, 7));
-            if (TransponderNumber_JE.isOpen) StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(TransponderNumber_JE, 40f, 100f, 7));
-            if (Cathegory_JE.isOpen) StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(Cathegory_JE, 40f, 100f, 7));
+            if (PayClass_JE.isOpen) StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(PayClass_JE, State.JOURNAL_ELEMENT_NOT_EXPANDED, State.JOURNAL_ELEMENT_OPENED, 7));
+            if (TransponderNumber_JE.isOpen) StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(TransponderNumber_JE, State.JOURNAL_ELEMENT_NOT_EXPANDED, State.JOURNAL_ELEMENT_OPENED, 7));
+            if (Cathegory_JE.isOpen) StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(Cathegory_JE, State.JOURNAL_ELEMENT_NOT_EXPANDED, State.JOURNAL_ELEMENT_OPENED, 7));
 
             Invoke("SelectGRNZInputField", 0.2f);
         }
@@ -858,7 +858,7 @@ public class TransactionManager : MonoBehaviour
         GRNZ_inputField.text = "";
         GRNZ_button_return.gameObject.SetActive(true);
         GRNZ_JE.SetExpanded(true);
-        StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(GRNZ_JE, 60f, 100f, 7));
+        StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(GRNZ_JE, State.JOURNAL_ELEMENT_EXPANDED, State.JOURNAL_ELEMENT_OPENED, 7));
         GRNZ_IsChanged = true;
         UpdateReleaseTSButton();
     }
@@ -901,9 +901,9 @@ public class TransactionManager : MonoBehaviour
     {
         if (!TransponderNumber_JE.isOpen)
         {
-            if (PayClass_JE.isOpen) StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(PayClass_JE, 40f, 100f, 7));
-            if (GRNZ_JE.isOpen) StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(GRNZ_JE, 40f, 100f, 7));
-            if (Cathegory_JE.isOpen) StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(Cathegory_JE, 40f, 100f, 7));
+            if (PayClass_JE.isOpen) StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(PayClass_JE, State.JOURNAL_ELEMENT_NOT_EXPANDED, State.JOURNAL_ELEMENT_OPENED, 7));
+            if (GRNZ_JE.isOpen) StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(GRNZ_JE, State.JOURNAL_ELEMENT_NOT_EXPANDED, State.JOURNAL_ELEMENT_OPENED, 7));
+            if (Cathegory_JE.isOpen) StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(Cathegory_JE, State.JOURNAL_ELEMENT_NOT_EXPANDED, State.JOURNAL_ELEMENT_OPENED, 7));
             Invoke("SelectTransponderInputField", 0.2f);
         }
     }
@@ -931,7 +931,7 @@ public class TransactionManager : MonoBehaviour
         TransponderNumber_inputField.text = "";
         TransponderNumber_button_return.gameObject.SetActive(true);
         TransponderNumber_JE.SetExpanded(true);
-        StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(TransponderNumber_JE, 60f, 100f, 7));
+        StartCoroutine(JournalCoroutines.Instance.OpenCloseJournalElement(TransponderNumber_JE, State.JOURNAL_ELEMENT_EXPANDED, State.JOURNAL_ELEMENT_OPENED, 7));
         TransponderNumber_IsChanged = true;
         SetButtonActiveState(Cathegory_JE.btn.gameObject, false);
         UpdateReleaseTSButton();
