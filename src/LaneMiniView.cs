@@ -229,22 +229,22 @@ public class LaneMiniView : MonoBehaviour, ILaneView, IPointerClickHandler, IPoi
 		// the previous color.
 		switch (state)
 		{
-			case "3":
+			case State.MODE_AUTO:
 				LaneModePic.color = State.COLOR_MOD_AUTO;
 				break;
-			case "4":
+			case State.MODE_FAST:
 				LaneModePic.color = State.COLOR_MOD_FAST;
 				break;
-			case "1":
+			case State.MODE_MANUAL:
 				LaneModePic.color = State.COLOR_MOD_MANUAL;
 				break;
-			case "8":
+			case State.MODE_CLEANUP:
 				LaneModePic.color = State.COLOR_MOD_CLEAN_UP;
 				break;
 		}
 
 		// The cleanup overlay shows only for mode "8"; every other code hides it.
-		SetCLeanUpMode(state == "8");
+		SetCLeanUpMode(state == State.MODE_CLEANUP);
 	}
 
 	public void SetLaneState(string state)

@@ -189,20 +189,20 @@ public class LaneView : MonoBehaviour, ILaneView, IPointerClickHandler, IPointer
     {
         switch (state)
         {
-            case "3":
+            case State.MODE_AUTO:
                 LaneModePic.color = State.COLOR_MOD_AUTO;
                 break;
-            case "4":
+            case State.MODE_FAST:
                 LaneModePic.color = State.COLOR_MOD_FAST;
                 break;
-            case "1":
+            case State.MODE_MANUAL:
                 LaneModePic.color = State.COLOR_MOD_MANUAL;
                 break;
-			case "8":
+			case State.MODE_CLEANUP:
 				LaneModePic.color = State.COLOR_MOD_CLEAN_UP;
 			break;
         }
-        SetCLeanUpMode(state == "8");
+        SetCLeanUpMode(state == State.MODE_CLEANUP);
         LaneMode = state;
     }
 

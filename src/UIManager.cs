@@ -14,7 +14,7 @@ public class UIManager : MonoBehaviour
     
     public List<PlazaData> PlazaDataList = new List<PlazaData>();
     
-    private string CurrentSelectedView = "Central";
+    private string CurrentSelectedView = State.VIEW_CENTRAL;
 
     public string prevLane;
 
@@ -377,7 +377,7 @@ public class UIManager : MonoBehaviour
 
         DrivesManager.Instance.CurrentLane = laneRef.Id;
 
-        TransactionManager.Instance.SetUpTransactionByLaneId(laneRef.Id, (laneRef.LaneMode != "1") && DispatcherListManager.Instance.isAuthorized);
+        TransactionManager.Instance.SetUpTransactionByLaneId(laneRef.Id, (laneRef.LaneMode != State.MODE_MANUAL) && DispatcherListManager.Instance.isAuthorized);
         SetLaneClosed(laneRef.LaneState == State.CLOSED);
 
         if (CurrentLane == null)
@@ -498,7 +498,7 @@ public class UIManager : MonoBehaviour
     {
         if (!VideoPanelOn)
         {
-            SetMiniMap(CurrentSelectedView != "Central");
+            SetMiniMap(CurrentSelectedView != State.VIEW_CENTRAL);
         }
         else
         {
@@ -524,7 +524,7 @@ public class UIManager : MonoBehaviour
 
         switch (ID)
         {
-            case "Map":
+            case State.VIEW_NAV_MAP:
                 {
                     Image_Map.sprite = MapViewWhite;
                     if (!VideoPanelOn)
@@ -532,7 +532,7 @@ public class UIManager : MonoBehaviour
                     CameraMover.Instanse.Move(State.CAM_POS_NAV_MAP);
                     break;
                 }
-            case "Central":
+            case State.VIEW_CENTRAL:
                 {
                     Image_Central.sprite = CentralViewWhite;
                     if (!VideoPanelOn)
@@ -540,28 +540,28 @@ public class UIManager : MonoBehaviour
                     CameraMover.Instanse.Move(State.CAM_POS_MAIN);
                     break;
                 }
-            case "69":
+            case State.VIEW_69:
                 {
                     Image_69.sprite = White_69;
                     SetMiniMap(true);
                     CameraMover.Instanse.Move(State.CAM_POS_69);
                     break;
                 }
-            case "133":
+            case State.VIEW_133:
                 {
                     Image_133.sprite = White_133;
                     SetMiniMap(true);
                     CameraMover.Instanse.Move(State.CAM_POS_133);
                     break;
                 }
-            case "177":
+            case State.VIEW_177:
                 {
                     Image_177.sprite = White_177;
                     SetMiniMap(true);
                     CameraMover.Instanse.Move(State.CAM_POS_177);
                     break;
                 }
-            case "Table":
+            case State.VIEW_TABLE:
                 {
                     Image_Table.sprite = TableViewWhite;
                     SetMiniMap(true);
