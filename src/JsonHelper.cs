@@ -28,8 +28,7 @@ public static class JsonHelper
 	/// </summary>
 	public static string FixJson(string value)
 	{
-		value = "{\"Items\":" + value + "}";
-		return value;
+		return "{\"Items\":" + value + "}";
 	}
 
 	[Serializable]

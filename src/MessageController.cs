@@ -607,8 +607,7 @@ public class MessageController : MonoBehaviour
             {
                 case "MSG_INCIDENT_LIST":
                     IncidentListMsg incidentListMsg = JsonUtility.FromJson<IncidentListMsg>(ToUTF8(received.Message.Body));
-                    IncidentData[] temp = incidentListMsg.incidents;
-                    IncidentManager.Instance.AddListofIncidents(temp);
+                    IncidentManager.Instance.AddListofIncidents(incidentListMsg.incidents);
                     break;
                 case "MSG_INCIDENT_CREATE":
                     IncidentData incidentData = JsonUtility.FromJson<IncidentData>(ToUTF8(received.Message.Body));
@@ -682,10 +681,6 @@ public class MessageController : MonoBehaviour
                 case "TRANSACTION_DATA":
 
                     Debug.Log(ToUTF8(received.Message.Body));
-                    foreach (KeyValuePair<string, object> pair in headers)
-                    {
-                        
-                    }
 
                     try
                     {
@@ -1219,9 +1214,6 @@ public class MessageController : MonoBehaviour
         StringBuilder builder = new StringBuilder ();
         builder.AppendFormat("c.{0}.n.{1}.p.{2}.l.{3}.#", subs);
         var topic = builder.ToString();
-
-        var headers = new Dictionary<string, object>() {{ "opcode", "EV_SCREENSHOT"}, { "type", "EVENT" } };
-        var queueHeaders = new Dictionary<string, object>() {{ "x-expires", 50000 }};
 
         Screenshots_Subscription = new AmqpExchangeSubscription(Screenshots_ResponceExchangeName, Screenshots_ResponceExchangeType, topic, MessageHandlerScreenshots);
 

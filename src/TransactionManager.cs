@@ -996,7 +996,6 @@ public class TransactionManager : MonoBehaviour
     public void OnClickDeleteTSButton()
     {
         string lane_id = UIManager.Instance.CurrentLane;
-        Transaction tr = TransactionDict[lane_id];
         MessageController.Instance.RunScenario("NULL", lane_id, "DELETE_VEHICLE", DispatcherListManager.Instance.authorizedDispatcherID,
                                                 ScenarioManager.Instance.ScenarioJournal[lane_id].Find(x => x.scenarioName == "DELETE_VEHICLE").uuID, "NotEmptyPayload");
     }
@@ -1122,8 +1121,7 @@ public class TransactionManager : MonoBehaviour
         StringBuilder sb = new StringBuilder(txt.text.Length / 2);
         foreach (Char c in txt.text)
         {
-            int a = c;
-            if (a != 822)
+            if (c != 822)
                 sb.Append(c);
         }
         txt.text = sb.ToString();

@@ -64,9 +64,7 @@ public class UIIncidentElement : MonoBehaviour
         if (incidentData.badge != "")
         {
             Badge.gameObject.SetActive(true);
-            Color myColor;
-            myColor = new Color();
-            ColorUtility.TryParseHtmlString(incidentData.badge, out myColor);
+            ColorUtility.TryParseHtmlString(incidentData.badge, out Color myColor);
             Badge.color = myColor;
         }
         else

@@ -134,8 +134,7 @@ public class VideoManager : MonoBehaviour
         }
 
 
-        CamData[] camlist = null;
-        camlist = JsonHelper.FromJson<CamData>(JsonHelper.FixJson(_CamList));
+        CamData[] camlist = JsonHelper.FromJson<CamData>(JsonHelper.FixJson(_CamList));
 
         // Код для защиты: предыдущее сообщение относилось к другой полосе, не РМ
         // Проверка из-за глюка, когда команда запроса камер шлется при переходе на полосу, и при переходе обратно
@@ -148,7 +147,6 @@ public class VideoManager : MonoBehaviour
             return;
         }
 
-        CamList = null;
         CamList = camlist;
 
         Debug.Log("Cams registered");
