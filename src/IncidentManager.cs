@@ -72,8 +72,8 @@ public class IncidentManager : MonoBehaviour
         path = Path.Combine(path, filename);
         if (File.Exists(path))
         {
-            var IncidentsFileInfo = File.ReadAllText(path);
-            MessageController.Instance.SendIncident(IncidentsFileInfo, opcode);
+            var IncidentsFileText = File.ReadAllText(path);
+            MessageController.Instance.SendIncident(IncidentsFileText, opcode);
         }
     }
 

@@ -155,10 +155,10 @@ public class LaneConfig : MonoBehaviour
 
                 foreach (LaneConfigMessage lane in plaza.lanes)
                 {
-                    GameObject a;
+                    GameObject laneView;
                     if (plaza.use_small_lane_view == true)
                     {
-                        a = Instantiate(mainLanePrefab, mainPlace.transform);
+                        laneView = Instantiate(mainLanePrefab, mainPlace.transform);
                     }
                     else
                     {
@@ -166,29 +166,29 @@ public class LaneConfig : MonoBehaviour
                         {
                             case "up":
                                 {
-                                    a = Instantiate(currentLanePrefab, mainPlace.transform);
+                                    laneView = Instantiate(currentLanePrefab, mainPlace.transform);
                                     break;
                                 }
                             case "left":
                                 {
-                                    a = Instantiate(currentLanePrefabLeft, mainPlace.transform);
+                                    laneView = Instantiate(currentLanePrefabLeft, mainPlace.transform);
                                     break;
                                 }
                             case "right":
                                 {
-                                    a = Instantiate(currentLanePrefabRight, mainPlace.transform);
+                                    laneView = Instantiate(currentLanePrefabRight, mainPlace.transform);
                                     break;
                                 }
                             default: //"up"
                                 {
-                                    a = Instantiate(currentLanePrefab, mainPlace.transform);
+                                    laneView = Instantiate(currentLanePrefab, mainPlace.transform);
                                     break;
                                 }
                         }
                     }
 
-                    a.transform.localPosition = new Vector3((float)lane.view.x, (float)lane.view.y, 0.0f);
-                    ILaneView laneScript = a.GetComponent<ILaneView>();
+                    laneView.transform.localPosition = new Vector3((float)lane.view.x, (float)lane.view.y, 0.0f);
+                    ILaneView laneScript = laneView.GetComponent<ILaneView>();
                     laneScript.Id = lane.lane_id;
                     laneScript.isReversible = string.IsNullOrWhiteSpace(lane.reverse_to) ? false : true;
                     laneScript.ReverseId = laneScript.isReversible ? lane.reverse_to : "0";

@@ -76,11 +76,11 @@ public class ScenarioManager : MonoBehaviour
         try
         {
             // Добавляем создание объекта до обновления информации о списке карт. т.к. нам необходима ссылка на созданный объект
-            GameObject trainAxelObj = Instantiate(this.BacisScenarioPrefab, PageScenario.transform);
+            GameObject scenarioObj = Instantiate(this.BacisScenarioPrefab, PageScenario.transform);
 
             // Добавил созданный объект туда, где хранятся сведения по сценариям для каждой lane
             ScenarioJournal[laneID].Add(new ScenarioElement(
-                trainAxelObj,
+                scenarioObj,
                 uuID,
                 laneID,
                 scenarioName,
@@ -90,7 +90,7 @@ public class ScenarioManager : MonoBehaviour
                 order));
 
             // Раз уже сценарий на этом лайне добавлен - его необходимо сделать не активным
-            if (laneID != CurrentLane || !DispatcherListManager.Instance.isAuthorized) trainAxelObj.SetActive(false);
+            if (laneID != CurrentLane || !DispatcherListManager.Instance.isAuthorized) scenarioObj.SetActive(false);
 
             UpdateNoScenariosText();
         }
